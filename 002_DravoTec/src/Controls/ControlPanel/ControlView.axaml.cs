@@ -1,0 +1,12 @@
+using Avalonia.Controls;
+
+namespace DravoTec.Controls.ControlPanel;
+
+public partial class ControlView : UserControl
+{
+    public ControlView()
+    {
+        // Loads the XAML layout; its bindings expect a ControlPanelViewModel DataContext.
+        InitializeComponent();
+    }
+}

@@ -1,0 +1,18 @@
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Interactivity;
+using Avalonia.Markup.Xaml;
+
+namespace DravoTec.Controls.ControlPanel.Dashboards.Boxes;
+
+public partial class DiskBox : UserControl
+{
+    /// <summary>
+    /// Binds without compiled bindings, so IsHealthy, Name and Capacity resolve by name from
+    /// whatever DataContext is set.
+    /// </summary>
+    public DiskBox()
+    {
+        InitializeComponent();
+    }
+}

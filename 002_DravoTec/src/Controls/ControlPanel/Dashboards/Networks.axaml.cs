@@ -1,0 +1,33 @@
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Interactivity;
+using Avalonia.Markup.Xaml;
+using CyriNor.Services.Dashboard.Models;
+using DravoTec.DataSource;
+using DravoTec.Helpers;
+
+namespace DravoTec.Controls.ControlPanel.Dashboards;
+
+public partial class Networks : UserControl
+{
+    
+    public Networks()
+    {
+        InitializeComponent();
+    }
+    /// <summary>
+    /// The sender's DataContext is the NetworkContext the view is bound to, and setting
+    /// IsNetworkSettingsVisible on its parent opens the network settings.
+    /// </summary>
+    private void GoToSettings_OnClick(object? sender, RoutedEventArgs e)
+    {
+        if(sender is not Button)
+            return;
+        
+        // The handler does nothing if the button has no NetworkContext as its DataContext.
+        if(((Button)sender).DataContext is not NetworkContext ctx)
+            return; // Zabezpieczenie przed null
+        
+        ctx.Parent.General.IsNetworkSettingsVisible = true;
+    }
+}

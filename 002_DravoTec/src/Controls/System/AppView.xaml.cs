@@ -1,0 +1,11 @@
+using Avalonia.Controls;
+
+namespace DravoTec.Controls.System;
+
+public partial class AppView : UserControl
+{
+	public AppView()
+	{
+		InitializeComponent();
+	}
+}

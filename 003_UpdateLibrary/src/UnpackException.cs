@@ -1,0 +1,8 @@
+namespace UpdateLibrary;
+
+public class UnpackException : Exception
+{
+    public UnpackException(string message) : base(message)
+    {
+    }
+}

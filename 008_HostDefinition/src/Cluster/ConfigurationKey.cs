@@ -1,0 +1,13 @@
+namespace HostDefinition.Cluster;
+
+/// <summary>
+/// Keys for node configuration storage; their text must stay unchanged to find stored values.
+/// </summary>
+public static class ConfigurationKey
+{
+    public const string DemilitarizedZoneEnabled = "lanmedex-unified-protection:dmz:enabled";
+
+    public const string PingTestAddress = "eldalin-unified-protection:dmz:test-address";
+
+    public const string EldalinOneLicenseKey = "eldalin-one.license-key";
+}

@@ -1,0 +1,14 @@
+namespace GallaVio.DataTransferObjects
+{
+    /// <summary>
+    /// BaseUrl may be null, for example when the payment record is deleted.
+    /// </summary>
+    public class PaymentInformationsDTO
+    {
+        public string? BaseUrl { get; set; }
+
+        public bool IsStripeEnabled { get; set; }
+
+        public bool IsDeleted { get; set; }
+    }
+}
