@@ -329,7 +329,7 @@ public class LinuxNode : IClusterNode
             {
                 await doCertificateAuthoritySetupAsync();
                 
-                var address = await GetConfigurationAsync("eldalin-unified-protection:dmz:test-address");
+                var address = await GetConfigurationAsync(ConfigurationKey.PingTestAddress);
                 if (string.IsNullOrWhiteSpace(address))
                     address = DefaultTestAddress;
 
@@ -420,9 +420,9 @@ public class LinuxNode : IClusterNode
         {
             // prevent from startup scripts if already executed
             if (File.Exists("/srv/eldalin/.initialized"))
-                return ENodeConfigurationStatus.Initialized;
+                return ENodeConfigurationStatus.Finished;
 
-            var dmzSetting = await GetConfigurationAsync("lanmedex-unified-protection:dmz:enabled");
+            var dmzSetting = await GetConfigurationAsync(ConfigurationKey.DemilitarizedZoneEnabled);
             var storageService = false;
             var managementService = false;
             var agentService = false;
@@ -431,7 +431,7 @@ public class LinuxNode : IClusterNode
 
             await foreach (var service in ServiceManager.GetServicesAsync(_cancellationToken))
             {
-                if (service.Type is not EServiceProviderType.Docker)
+                if (service.Type is not EServiceProviderType.Container)
                     continue;
 
                 if (service.Configuration is not DockerContainer dockerContainer)
@@ -466,32 +466,32 @@ public class LinuxNode : IClusterNode
                 if (managementService && agentService && licensingService)
                 {
                     return areImagesAvailable
-                        ? ENodeConfigurationStatus.MasterCluster
-                        : ENodeConfigurationStatus.PartialCluster;
+                        ? ENodeConfigurationStatus.ServicesInstalled
+                        : ENodeConfigurationStatus.ServicesConfigured;
                 }
                 
-                return ENodeConfigurationStatus.ClusterNodeAvailable;
+                return ENodeConfigurationStatus.ClusterConfigured;
             }
 
             if (await evaluateStorageExistence())
-                return ENodeConfigurationStatus.StorageAvailable;
+                return ENodeConfigurationStatus.StorageConfigured;
             
             if (string.IsNullOrEmpty(dmzSetting))
-                return ENodeConfigurationStatus.IncorrectConfiguration;
+                return ENodeConfigurationStatus.Unknown;
 
-            var address = await GetConfigurationAsync("eldalin-unified-protection:dmz:test-address");
+            var address = await GetConfigurationAsync(ConfigurationKey.PingTestAddress);
             if (string.IsNullOrWhiteSpace(address))
                 address = DefaultTestAddress;
 
             using var ping = new Ping();
 
             return await evaluateNetworkConnectivity(ping, address) == EClusterNodeStatus.Online
-                ? ENodeConfigurationStatus.ClusterNodeUnassigned
-                : ENodeConfigurationStatus.ClusterNodeUnavailable;
+                ? ENodeConfigurationStatus.NetworkConfigured
+                : ENodeConfigurationStatus.WorkingModeSelected;
         }
         catch
         {
-            return ENodeConfigurationStatus.IncorrectConfiguration;
+            return ENodeConfigurationStatus.Unknown;
         }
     }
 }

@@ -18,4 +18,9 @@ public enum EDeviceType
     Tunnel = 5,
 
     VirtualLocalAreaNetwork = 6,
+
+    /// <summary>
+    /// Any adapter that is neither Ethernet nor wireless (loopback, tunnel, dial-up, unknown kind).
+    /// </summary>
+    Virtual = 7,
 }

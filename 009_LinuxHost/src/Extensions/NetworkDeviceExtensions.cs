@@ -39,7 +39,7 @@
                      }
                  };
                  break;
-             case EDeviceType.Wireless:
+             case EDeviceType.Wifi:
                  // Wireless adapters produce no YAML; callers must handle a null result.
                  return null;
              default:
@@ -67,7 +67,7 @@
      /// Maps every known adapter kind to Ethernet, Wireless or Virtual; Unknown, loopback, tunnels
      /// and dial-up kinds all count as Virtual.
      /// </summary>
-     public static EDeviceType ToEDeviceType(NetworkInterfaceType type)
+     public static EDeviceType ToEDeviceType(this NetworkInterfaceType type)
      {
          switch (type)
          {
@@ -80,7 +80,7 @@
               case NetworkInterfaceType.GigabitEthernet:
                   return EDeviceType.Ethernet;
               case NetworkInterfaceType.Wireless80211:
-                  return EDeviceType.Wireless;
+                  return EDeviceType.Wifi;
               case NetworkInterfaceType.TokenRing:
               case NetworkInterfaceType.Fddi:
               case NetworkInterfaceType.BasicIsdn:

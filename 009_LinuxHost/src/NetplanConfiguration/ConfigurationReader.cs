@@ -60,7 +60,7 @@ namespace LinuxHost.NetplanConfiguration
                     // under /sys/class/net overrides the reported type with wifi.
                     if (Directory.Exists(string.Format(WirelessNetworkDeviceDirectoryPattern, x.Name)))
                     {
-                        device.Type = EDeviceType.wifi;
+                        device.Type = EDeviceType.Wifi;
                     }
 
                     var deviceConfiguration = new NetworkConfiguration();
@@ -149,7 +149,7 @@ namespace LinuxHost.NetplanConfiguration
                 Name = name,
                 MacAddress = string.Empty,
                 Status = OperationalStatus.Down,
-                Type = EDeviceType.ethernet,
+                Type = EDeviceType.Ethernet,
                 Configuration = new NetworkConfiguration()
                 {
                     UseDynamicalIpV4 = adapter.UseDhcpVersion4,
@@ -199,18 +199,18 @@ namespace LinuxHost.NetplanConfiguration
         private static NetworkDevice convertAdapterConfiguration(string name, NetworkNodeBond bonded)
         {
             var networkDevice = convertAdapterConfiguration(name, (NetworkNodeBase)bonded);
-            networkDevice.Type = EDeviceType.bond;
+            networkDevice.Type = EDeviceType.Bonding;
             networkDevice.Bonding = new NetworkBonding()
             {
                 Mode = bonded.Parameters?.Mode switch
                 {
                     "active-backup" => EBondingMode.ActiveBackup,
-                    "balance-rr" => EBondingMode.BalanceRoundRobin,
+                    "balance-rr" => EBondingMode.RoundRobin,
                     "balance-xor" => EBondingMode.BalanceXor,
                     "broadcast" => EBondingMode.Broadcast,
-                    "802.3ad" => EBondingMode.Ieee8023ad,
-                    "balance-tlb" => EBondingMode.BalanceTransmitLoadBalancing,
-                    "balance-alb" => EBondingMode.BalanceAdaptiveLoadBalancing,
+                    "802.3ad" => EBondingMode.DynamicLinkAggregation,
+                    "balance-tlb" => EBondingMode.TransmitLoadBalancing,
+                    "balance-alb" => EBondingMode.AdaptiveLoadBalancing,
                     _ => throw new InvalidEnumArgumentException("Bonding mode is not supported."),
                 }
             };
