@@ -160,7 +160,7 @@ public class AppleDiskManager : IDiskManager, IDisposable
                     UsedSpace = driveInfo is not null
                         ? driveInfo.TotalSize - driveInfo.AvailableFreeSpace
                         : volume.CapacityInUse,
-                    Options = new VolumeOptions { RaidLevel = ERaidLevel.Undefined }
+                    Options = new VolumeOptions { RaidLevel = ERaidLevel.Unknown }
                 };
 
                 virtualDiskGroup.VirtualDisks.Add(virtualDisk);

@@ -41,7 +41,7 @@ public class AppleNetworkManager : INetworkManager
             Id = Guid.NewGuid(),
             Type = type,
             Description = $"Device {type}",
-            Configuration = new NetworkConfiguration(),
+            Configuration = new HostDefinition.Networking.NetworkConfiguration(),
             Bonding = new NetworkBonding()
         };
 
@@ -134,7 +134,7 @@ public class AppleNetworkManager : INetworkManager
                 existing.Description = nd.Description;
                 existing.Type = nd.Type;
                 // Merging into a null configuration would throw, so an empty one is created first.
-                existing.Configuration ??= new NetworkConfiguration();
+                existing.Configuration ??= new HostDefinition.Networking.NetworkConfiguration();
                 existing.Configuration.MergeWith(nd.Configuration);
             }
         }
@@ -191,8 +191,10 @@ public class AppleNetworkManager : INetworkManager
                     // route the router argument is left empty.
                     var addr = device.Configuration.Addresses[0];
                     var gateway = device.Configuration.Routes?.FirstOrDefault()?.Gateway?.ToString() ?? string.Empty;
-                    // macOS networksetup expects: networksetup -setmanual <service> <IP> <Mask> <Router>
-                    await _node.ExecuteAsync($"networksetup -setmanual {escapeShellArg(serviceName)} {addr.Address} {addr.Netmask} {gateway}");
+                    // macOS networksetup expects: networksetup -setmanual <service> <IP> <Mask> <Router>;
+                    // the prefix length is turned into a dotted mask (24 -> 255.255.255.0).
+                    var mask = new System.Net.IPAddress(BitConverter.GetBytes(System.Net.IPAddress.HostToNetworkOrder(addr.Netmask == 0 ? 0 : -1 << (32 - addr.Netmask))));
+                    await _node.ExecuteAsync($"networksetup -setmanual {escapeShellArg(serviceName)} {addr.Address} {mask} {gateway}");
                 }
 
                 // DNS

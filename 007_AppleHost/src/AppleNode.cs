@@ -258,8 +258,8 @@ public class AppleNode : IClusterNode
     {
         return (await ping.SendPingAsync("1.1.1.1")).Status switch
         {
-            IPStatus.Success => EClusterNodeStatus.Connected,
-            _ => EClusterNodeStatus.Disconnected
+            IPStatus.Success => EClusterNodeStatus.Online,
+            _ => EClusterNodeStatus.Offline
         };
     }
 
@@ -280,7 +280,7 @@ public class AppleNode : IClusterNode
 
     /// <summary>
     /// Stages are checked from most to least advanced and the first match wins; any exception
-    /// reports Initial.
+    /// reports Unknown.
     /// </summary>
     private async Task<ENodeConfigurationStatus> evaluateNodeConfigurationStatus()
     {
@@ -288,7 +288,7 @@ public class AppleNode : IClusterNode
         {
             // Check marker file first (fastest, persists across reboot)
             if (File.Exists(Constants.InitializedMarkerPath))
-                return ENodeConfigurationStatus.Initialized;
+                return ENodeConfigurationStatus.Finished;
 
             bool storageService = false, managementService = false, agentService = false;
             await foreach (var service in ServiceManager.GetServicesAsync(_cancellationToken))
@@ -310,24 +310,24 @@ public class AppleNode : IClusterNode
                 }
             }
 
-            // Once the storage service exists the node is at least Configuring, and Ready only
+            // Once the storage service exists the node is at least ClusterConfigured, and ServicesInstalled only
             // when all three services exist.
             if (storageService)
             {
                 if (managementService && agentService)
-                    return ENodeConfigurationStatus.Ready;
-                return ENodeConfigurationStatus.Configuring;
+                    return ENodeConfigurationStatus.ServicesInstalled;
+                return ENodeConfigurationStatus.ClusterConfigured;
             }
             if (await evaluateStorageExistence()) return ENodeConfigurationStatus.StorageConfigured;
 
             using var ping = new Ping();
-            if (await evaluateNetworkConnectivity(ping) == EClusterNodeStatus.Connected) return ENodeConfigurationStatus.Connected;
+            if (await evaluateNetworkConnectivity(ping) == EClusterNodeStatus.Online) return ENodeConfigurationStatus.NetworkConfigured;
         }
         catch
         {
             // ignored
         }
 
-        return ENodeConfigurationStatus.Initial;
+        return ENodeConfigurationStatus.Unknown;
     }
 }
