@@ -26,11 +26,14 @@ namespace LinuxHost;
 
 public static class Constants
 {
-    public const string HostDeviceIdPath = "/sys/class/dmi/id/product_uuid";
+    public static readonly string HostDeviceIdPath =
+        Environment.GetEnvironmentVariable("ELDALIN_HOST_DEVICE_ID_PATH") ?? "/sys/class/dmi/id/product_uuid";
     public const string HostNamePath = "/etc/hostname";
-    public const string SerialNumberPath = "/sys/class/dmi/id/product_serial";
+    public static readonly string SerialNumberPath =
+        Environment.GetEnvironmentVariable("ELDALIN_SERIAL_NUMBER_PATH") ?? "/sys/class/dmi/id/product_serial";
     public const string NetplanConfigurationDirectoryPath = "/etc/netplan";
     public const string NetplanTemporaryConfigurationDirectoryPath = "/run/netplan";
+    public const string SystemdUnitDirectoryPath = "/etc/systemd/system";
 
     public static readonly string[] ForbiddenNetworkDeviceNamePrefixes = ["docker", "veth", "br-"];
 }
@@ -38,7 +41,8 @@ public static class Constants
 public class LinuxNode : IClusterNode
 {
     internal const string DatabasePath = "/srv/eldalin/system.db";
-    private const string DefaultTestAddress = "1.1.1.1";
+    private static readonly string DefaultTestAddress =
+        Environment.GetEnvironmentVariable("ELDALIN_DEFAULT_TEST_ADDRESS") ?? "1.1.1.1";
 
     private readonly CancellationToken _cancellationToken;
     private readonly Dictionary<string, string> _binariesPaths = new();
@@ -164,6 +168,7 @@ public class LinuxNode : IClusterNode
     public IServiceManager ServiceManager { get; }
     public IUserManager UserManager { get; }
     public UpdateLoader UpdateLoader { get; }
+    internal DbContextOptions<SystemDbContext> DbContextOptions => _dbContextOptions;
 
     public CancellationToken CancellationToken => _cancellationToken;
 
@@ -305,7 +310,7 @@ public class LinuxNode : IClusterNode
         if (foundPath is not null)
             return foundPath;
 
-        var path = await ExecuteAsync("which", name);
+        var path = (await ExecuteAsync("which", name)).Trim();
 
         if (string.IsNullOrEmpty(path))
             throw new HostException("Unable to find binary " + name);
@@ -380,7 +385,7 @@ public class LinuxNode : IClusterNode
     }
 
     private static async Task<EClusterNodeStatus> evaluateNetworkConnectivity(
-        Ping ping, string address = DefaultTestAddress)
+        Ping ping, string address)
     {
         try
         {

@@ -53,10 +53,6 @@ namespace GallaVio.DataTransferObjects
         [JsonPropertyName("modificationTimestamp")]
         public long ModificationTimestamp { get; set; }
 
-        /// <summary>
-        /// Typed with the Licences.Enum version of EServiceSettings, not the Shared one with the
-        /// same members.
-        /// </summary>
         [JsonPropertyName("settings")]
         public IEnumerable<EServiceSettings> Settings { get; set; } = null!;
     }

@@ -1,8 +1,5 @@
 namespace GallaVio.Licences.Enum
 {
-    /// <summary>
-    /// Duplicates Shared.EServiceSettings; keep both in step.
-    /// </summary>
     public enum EServiceSettings
     {
         OnlyEldalinCloudStoragesEnabled = 0,

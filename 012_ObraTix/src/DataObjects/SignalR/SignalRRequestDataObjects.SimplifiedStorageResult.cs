@@ -1,7 +1,4 @@
 using System.Text.Json.Serialization;
-using GallaVio.Licences.Struct;
-using ObraTix.BusinessStorage;
-using ObraTix.BusinessStorage.Types;
 
 namespace ObraTix.DataObjects.SignalR
 {

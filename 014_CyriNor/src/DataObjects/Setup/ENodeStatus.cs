@@ -3,8 +3,8 @@ using System.Text.Json.Serialization;
 namespace CyriNor.DataObjects.Setup;
 
 /// <summary>
-/// Values rise in setup order, so a later stage compares greater, e.g. Finished 7 &gt;
-/// NetworkConfigured 2.
+/// The setup stages rise in setup order, so a later stage compares greater, e.g. Finished 7 &gt;
+/// NetworkConfigured 2. The installer shows the step that follows the stage reached.
 /// </summary>
 public enum ENodeStatus
 {
@@ -15,5 +15,10 @@ public enum ENodeStatus
     ClusterConfigured = 4,
     ServicesConfigured = 5,
     ServicesInstalled = 6,
-    Finished = 7
+    Finished = 7,
+    /// <summary>
+    /// No stage reached yet: the installer starts with the working mode. Numbered after the
+    /// stages so 0..7 stay those of HostDefinition's ENodeConfigurationStatus.
+    /// </summary>
+    Empty = 8
 }

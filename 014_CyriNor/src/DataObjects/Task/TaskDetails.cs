@@ -1,6 +1,6 @@
 namespace CyriNor.DataObjects.Task
 {
-    using System.Text.Json.Serialization;
+    using global::System.Text.Json.Serialization;
 
     /// <summary>
     /// Represents the full details of a task, including its running and completion status.

@@ -1,6 +1,6 @@
 namespace CyriNor.DataObjects.Task
 {
-    using System.Text.Json.Serialization;
+    using global::System.Text.Json.Serialization;
 
     /// <summary>
     /// Represents a summary of a task with its basic information and progress.
