@@ -7,3 +7,5 @@ export PATH="$STUBS_DIR/bin:$PATH"
 export ELDALIN_HOST_DEVICE_ID_PATH="$STUBS_DIR/dmi/product_uuid" ELDALIN_SERIAL_NUMBER_PATH="$STUBS_DIR/dmi/product_serial"
 export ELDALIN_DEFAULT_TEST_ADDRESS=127.0.0.1
 export ELDALIN_STUB_STATE="${ELDALIN_STUB_STATE:-/tmp/eldalin-stubs}"
+# DravoTec (002): the connectivity test address the installer sends with the working mode (1.1.1.1 in the code).
+export ELDALIN_CONNECTIVITY_TEST_ENDPOINT=127.0.0.1

@@ -66,7 +66,7 @@ public class NetworkController : ControllerBase
         }
         
         // set test endpoint address
-        await node.SetConfigurationAsync("eldalin-unified-protection:dmz:test-address", ip.ToString());
+        await node.SetConfigurationAsync(ConfigurationKey.PingTestAddress, ip.ToString());
         await node.RefreshNodeStatusAsync();
         
         return new GenericResponse<string>(ip.ToString());

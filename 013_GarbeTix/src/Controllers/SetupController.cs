@@ -36,8 +36,8 @@ public class SetupController : ControllerBase
     [HttpGet("mode")]
     public async Task<ActionResult<GenericResponse<EWorkingMode>>> GetWorkingMode(IClusterNode node)
     {
-        EWorkingMode mode = EWorkingMode.Unknown;
-        if(bool.TryParse(await node.GetConfigurationAsync("xopera-unified-protection:dmz:enabled"), out var enabled) && enabled)
+        EWorkingMode mode = EWorkingMode.NotSet;
+        if(bool.TryParse(await node.GetConfigurationAsync(HostDefinition.Cluster.ConfigurationKey.DemilitarizedZoneEnabled), out var enabled) && enabled)
         {
             mode = EWorkingMode.DMZ;
         }
@@ -51,12 +51,13 @@ public class SetupController : ControllerBase
     {
         ArgumentNullException.ThrowIfNull(request);
         
-        await node.SetConfigurationAsync("xopera-unified-protection:dmz:enabled", (request.Mode == EWorkingMode.DMZ).ToString());
-        await node.SetConfigurationAsync("eldalin-unified-protection:dmz:test-address", request.TestAddress);
+        await node.SetConfigurationAsync(HostDefinition.Cluster.ConfigurationKey.DemilitarizedZoneEnabled, (request.Mode == EWorkingMode.DMZ).ToString());
+        await node.SetConfigurationAsync(HostDefinition.Cluster.ConfigurationKey.PingTestAddress, request.TestAddress);
         await node.RefreshNodeStatusAsync();
         
         return await Task.FromResult(new GenericResponse<EWorkingMode>
         {
+            IsSuccess = true,
             Result = request.Mode
         });
     }
@@ -111,7 +112,7 @@ public class SetupController : ControllerBase
     [HttpPost("finalize")]
     public async Task<ActionResult<GenericResponse<Guid>>> FinalizeSetup(IClusterNode node)
     {
-        if(node.ConfigurationStatus != HostDefinition.Cluster.ENodeConfigurationStatus.ReadyToFinish)
+        if(node.ConfigurationStatus != HostDefinition.Cluster.ENodeConfigurationStatus.ServicesInstalled)
         {
             return BadRequest(new GenericResponse()
             {

@@ -29,11 +29,11 @@ public class ServicesInitializationTask : BackgroundTask
         if (string.IsNullOrWhiteSpace(_licenseKey))
             throw new Exception("License key is not set");
 
-        await _node.SetConfigurationAsync("eldalin-one.license-key", _licenseKey);
+        await _node.SetConfigurationAsync(ConfigurationKey.EldalinOneLicenseKey, _licenseKey);
 
         var manager = _node.ServiceManager;
         // A missing or unparsable setting counts as DMZ disabled.
-        var dmzEnabled = bool.TryParse(await _node.GetConfigurationAsync("lanmedex-unified-protection:dmz:enabled"),
+        var dmzEnabled = bool.TryParse(await _node.GetConfigurationAsync(ConfigurationKey.DemilitarizedZoneEnabled),
             out var enabled) && enabled;
 
         var hasManagement = false;
@@ -41,7 +41,7 @@ public class ServicesInitializationTask : BackgroundTask
         // Starting as true skips the licensing server unless DMZ is enabled.
         var hasLicensingServer = !dmzEnabled;
         await foreach (var service in manager.GetServicesAsync())
-            if (service.Type == EServiceProviderType.Docker)
+            if (service.Type == EServiceProviderType.Container)
                 switch (service.Name)
                 {
                     case "eldalin-management":
@@ -81,7 +81,7 @@ public class ServicesInitializationTask : BackgroundTask
             service = await serviceManager.CreateServiceAsync(new Service
             {
                 Name = "eldalin-licensing",
-                Type = EServiceProviderType.Docker,
+                Type = EServiceProviderType.Container,
                 Configuration = new DockerContainer
                 {
                     CustomIpAddress = "172.18.100.100",
@@ -134,7 +134,7 @@ public class ServicesInitializationTask : BackgroundTask
             service = await serviceManager.CreateServiceAsync(new Service
             {
                 Name = "eldalin-agent",
-                Type = EServiceProviderType.Docker,
+                Type = EServiceProviderType.Container,
                 Configuration = new DockerContainer
                 {
                     EnvironmentVariables = new Dictionary<string, string>
@@ -165,7 +165,7 @@ public class ServicesInitializationTask : BackgroundTask
         {
             service = await serviceManager.CreateServiceAsync(new Service
             {
-                Type = EServiceProviderType.Docker,
+                Type = EServiceProviderType.Container,
                 Name = "eldalin-management",
                 Configuration = new DockerContainer
                 {

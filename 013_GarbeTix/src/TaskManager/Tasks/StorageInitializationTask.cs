@@ -23,7 +23,7 @@ namespace GarbeTix.TaskManager.Tasks
         private const string VolumeGroupName = "eldalin-vg";
         private const string LogicalVolumeName = "eldalin-lv";
         private readonly List<PhysicalDisk> _physicalDisks = new();
-        private ERaidLevel _raidLevel = ERaidLevel.Raid1;
+        private ERaidLevel _raidLevel = ERaidLevel.Mirroring;
 
         #endregion
 
@@ -207,7 +207,7 @@ namespace GarbeTix.TaskManager.Tasks
                 service = await _node.ServiceManager.CreateServiceAsync(new Service
                 {
                     Name = "eldalin-storage",
-                    Type = EServiceProviderType.Docker,
+                    Type = EServiceProviderType.Container,
                     Configuration = new DockerContainer
                     {
                         EnvironmentVariablesFiles = ["/srv/eldalin/.env/zenko.env"],
