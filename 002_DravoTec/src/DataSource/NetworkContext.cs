@@ -171,7 +171,7 @@ public class NetworkContext : ReactiveUI.ReactiveObject, IDisposable
 	{
 		var workingMode = await _apiClient.GetWorkingModeAsync();
 
-		var isDmzMode = (workingMode == EWorkingMode.Dmz);
+		var isDmzMode = (workingMode == EWorkingMode.DMZ);
 
 		// Post queues the update on the UI thread without waiting for it. The status and device
 		// refresh below may run before IsDmzNode changes.
@@ -461,7 +461,7 @@ public class NetworkContext : ReactiveUI.ReactiveObject, IDisposable
 	/// <summary>
 	/// Changing this property by itself sends nothing to the appliance. Only SetTestEndpoint does.
 	/// </summary>
-	private string _testEndpointIpAddress = "1.1.1.1";
+	private string _testEndpointIpAddress = DravoTec.Helpers.Constants.ConnectivityTestEndpoint;
 
 	public string TestEndpointIpAddress
 	{

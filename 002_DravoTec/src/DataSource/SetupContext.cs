@@ -34,7 +34,9 @@ public class SetupContext : ReactiveObject, IDisposable
 
     public async Task FinalizeInitialization()
     {
-        await _api.FinalizeSetupAsync();
+        IsInProgress = true;
+        // The click handler blocks the UI thread on this task, so the rest must not resume there.
+        await _api.FinalizeSetupAsync().ConfigureAwait(false);
     }
 
     public void Dispose()
@@ -57,28 +59,26 @@ public class SetupContext : ReactiveObject, IDisposable
         get { return _nodeStatus; }
         set
         {
-            // Each stage shows exactly one setup screen; statuses not listed leave the current
-            // screen as it is. ServiceImagesLoading shares the service screen, while
-            // PreparingEnvironment shows the images-loading screen.
+            // Each stage reached shows exactly one setup screen, the step that follows it; statuses
+            // not listed leave the current screen as it is.
             switch (value)
             {
                 case ENodeStatus.Empty:
                     IsWorkingModeSelectorVisible = true;
                     break;
-                case ENodeStatus.NetworkConfiguration:
+                case ENodeStatus.WorkingModeSelected:
                     IsNetworkSettingsVisible = true;
                     break;
-                case ENodeStatus.StorageConfiguration:
+                case ENodeStatus.NetworkConfigured:
                     IsStorageSettingsVisible = true;
                     break;
-                case ENodeStatus.ServiceConfiguration:
-                case ENodeStatus.ServiceImagesLoading:
+                case ENodeStatus.ClusterConfigured:
                     IsServiceSettingsVisible = true;
                     break;
-                case ENodeStatus.PreparingEnvironment:
+                case ENodeStatus.ServicesConfigured:
                     IsServiceImagesLoadingVisible = true;
                     break;
-                case ENodeStatus.Configured:
+                case ENodeStatus.ServicesInstalled:
                     IsConfigurationFinished = true;
                     break;
             }
@@ -238,8 +238,8 @@ public class SetupContext : ReactiveObject, IDisposable
 
                 await refreshNodeStatusIfChanged(status);
                 // This checks the status from before the refresh, so the loop exits one cycle
-                // after Finalized is posted.
-                if (status == ENodeStatus.Finalized)
+                // after Finished is posted.
+                if (status == ENodeStatus.Finished)
                 {
                     _logger.Info("Node is fully configured, exiting monitoring loop in SetupContext");
                     break;
@@ -289,7 +289,7 @@ public class SetupContext : ReactiveObject, IDisposable
         {
             await _api.SetWorkingModeAsync(
                 mode,
-                "1.1.1.1");
+                DravoTec.Helpers.Constants.ConnectivityTestEndpoint);
         }
         catch (Exception exception)
         {

@@ -82,7 +82,7 @@ public class TapeLibraryContext : ReactiveObject, IDisposable
         case ETapeFilesystemState.Unknown:
           StatusText = "Tape library state is unknown";
           break;
-        case ETapeFilesystemState.Disabled:
+        case ETapeFilesystemState.NotConfigured:
           StatusText = "Tape library is not configured";
           break;
         case ETapeFilesystemState.Loading:

@@ -11,5 +11,11 @@ namespace DravoTec.Helpers
         /// </summary>
         public const string ApiUrl = "http://localhost:5000";
         public const string DefaultConnectivityTestEndpoint = "1.1.1.1";
+        public const string EnvironmentConnectivityTestEndpoint = "ELDALIN_CONNECTIVITY_TEST_ENDPOINT";
+        /// <summary>
+        /// The address the node pings to test connectivity; the environment variable overrides the default.
+        /// </summary>
+        public static readonly string ConnectivityTestEndpoint =
+            System.Environment.GetEnvironmentVariable(EnvironmentConnectivityTestEndpoint) ?? DefaultConnectivityTestEndpoint;
     }
 }

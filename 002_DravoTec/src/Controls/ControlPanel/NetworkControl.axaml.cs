@@ -28,7 +28,7 @@ public partial class NetworkControl : UserControl
     /// </summary>
     private void openEditor(object? sender, RoutedEventArgs e)
     {
-        if (sender is not LocalAreaNetworkBox box || box.DataContext is not NetworkAdapter model) return;
+        if (e.Source is not LocalAreaNetworkBox box || box.DataContext is not NetworkAdapter model) return;
         if (DataContext is not NetworkContext ctx) return;
         ctx.NetworkEditor.Apply(model);
         ctx.NetworkEditor.IsVisible = true;
@@ -40,7 +40,7 @@ public partial class NetworkControl : UserControl
     /// </summary>
     private async void saveNetworkConfiguration(object? sender, RoutedEventArgs e)
     {
-        if (sender is not NetworkEditor box || box.DataContext is not NetworkEditorModel model) return;
+        if (e.Source is not NetworkEditor box || box.DataContext is not NetworkEditorModel model) return;
         if (DataContext is not NetworkContext ctx) return;
         // The address, route and name-server collections are copied with ToList, so later edits in
         // the editor do not change the lists passed to the update.

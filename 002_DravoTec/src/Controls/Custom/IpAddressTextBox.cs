@@ -32,7 +32,7 @@ public class IpAddressTextBox : UserControl
         _textBox.GetObservable(TextBox.TextProperty)
                 .Subscribe(OnTextChanged);
         
-        GetObservable(IpAddressProperty)
+        this.GetObservable(IpAddressProperty)
             .Subscribe(OnIpAddressChanged);
 
         Content = _textBox;
@@ -73,7 +73,7 @@ public class IpAddressTextBox : UserControl
             return;
         }
 
-        if (System.Net.IPAddress.TryParse(text, out System.Net.IPAddress? ipAddress))
+        if (IPAddress.TryParse(text, out IPAddress? ipAddress))
         {
             IpAddress = ipAddress;
             _textBox.Classes.Remove("error");

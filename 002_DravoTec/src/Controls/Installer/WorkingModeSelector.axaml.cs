@@ -2,7 +2,6 @@ using System;
 using Avalonia.Controls;
 using Avalonia.Interactivity;
 using NLog;
-using CyriNor.Connector;
 using CyriNor.DataObjects.System;
 using DravoTec.DataSource;
 using AppContext = DravoTec.DataSource.AppContext;
@@ -36,6 +35,6 @@ public partial class WorkingModeSelector : UserControl
             return;
         
         // Same guard and handler as the classic button, differing only in the mode passed.
-        await context.Setup.SetWorkingMode(EWorkingMode.Isolated); 
+        await context.Setup.SetWorkingMode(EWorkingMode.DMZ); 
     }
 }

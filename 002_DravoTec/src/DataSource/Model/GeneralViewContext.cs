@@ -143,10 +143,10 @@ public class GeneralViewContext : ReactiveObject
         {
             // Control view needs a ready node and a logged-in session; a null Setup or Session
             // counts as not ready or not logged in.
-            IsControlViewVisible  = Parent.Setup?.NodeStatus == CyriNor.DataObjects.Setup.ENodeStatus.Ready && Parent.Session?.IsLoggedIn == true;
+            IsControlViewVisible  = Parent.Setup?.NodeStatus == CyriNor.DataObjects.Setup.ENodeStatus.Finished && Parent.Session?.IsLoggedIn == true;
             // A missing Setup counts as not ready, so a logged-in user sees the installer until
             // setup status is known.
-            IsInstallerViewVisible = Parent.Setup?.NodeStatus != CyriNor.DataObjects.Setup.ENodeStatus.Ready && Parent.Session?.IsLoggedIn == true;
+            IsInstallerViewVisible = Parent.Setup?.NodeStatus != CyriNor.DataObjects.Setup.ENodeStatus.Finished && Parent.Session?.IsLoggedIn == true;
 
             // These flags are set from a background thread every second.
             await Task.Delay(1000, _cancellationToken);

@@ -7,14 +7,16 @@ namespace DravoTec.DataSource.Model;
 /// </summary>
 public class TaskModel : ReactiveObject
 {
-    /// <summary>
-    /// Plain auto-properties raise no change notifications, so bindings do not see later updates
-    /// from the task monitor.
-    /// </summary>
+    private string _name = string.Empty;
+    private string _description = string.Empty;
+    private short _progress;
+    private bool _isRunning;
+    private bool _isCompleted;
+
     public Guid    Id          { get; set; }
-    public string  Name        { get; set; } = string.Empty;
-    public string  Description { get; set; } = string.Empty;
-    public short   Progress    { get; set; }
-    public bool    IsRunning   { get; set; }
-    public bool    IsCompleted { get; set; }
+    public string  Name        { get => _name; set => this.RaiseAndSetIfChanged(ref _name, value); }
+    public string  Description { get => _description; set => this.RaiseAndSetIfChanged(ref _description, value); }
+    public short   Progress    { get => _progress; set => this.RaiseAndSetIfChanged(ref _progress, value); }
+    public bool    IsRunning   { get => _isRunning; set => this.RaiseAndSetIfChanged(ref _isRunning, value); }
+    public bool    IsCompleted { get => _isCompleted; set => this.RaiseAndSetIfChanged(ref _isCompleted, value); }
 }

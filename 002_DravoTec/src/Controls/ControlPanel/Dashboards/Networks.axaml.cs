@@ -2,7 +2,6 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Interactivity;
 using Avalonia.Markup.Xaml;
-using CyriNor.Services.Dashboard.Models;
 using DravoTec.DataSource;
 using DravoTec.Helpers;
 

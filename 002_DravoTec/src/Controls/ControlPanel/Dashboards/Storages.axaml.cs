@@ -7,7 +7,7 @@ using DravoTec.DataSource;
 
 namespace DravoTec.Controls.ControlPanel.Dashboards;
 
-public class Storages : UserControl
+public partial class Storages : UserControl
 {
     public Storages()
     {

@@ -64,8 +64,15 @@ public class StorageInstallerModel : ReactiveObject
 		set => this.RaiseAndSetIfChanged(ref _isInProgress, value);
 	}
 
+	public bool HasFailed
+	{
+		get => _hasFailed;
+		set => this.RaiseAndSetIfChanged(ref _hasFailed, value);
+	}
+
 	private ObservableCollection<StorageDeviceModel> _devices = new();
 	private bool _isInProgress;
+	private bool _hasFailed;
 
 	/// <summary>
 	/// Polls the disk list every 10 seconds until cancelled or until the node status is
@@ -77,7 +84,7 @@ public class StorageInstallerModel : ReactiveObject
 		{
 			try
 			{
-				if (Parent?.NodeStatus is ENodeStatus.ConfiguringStorage or ENodeStatus.Finished)
+				if (Parent?.NodeStatus is ENodeStatus.StorageConfigured or ENodeStatus.Finished)
 					break;
 
 				await synchronizeDiskDevices();
@@ -101,13 +108,22 @@ public class StorageInstallerModel : ReactiveObject
 
 	public async Task CreateStorage(int raidLevel, IEnumerable<string>? disks)
 	{
-		await Dispatcher.UIThread.InvokeAsync(() => IsInProgress = true);
+		await Dispatcher.UIThread.InvokeAsync(() => { IsInProgress = true; HasFailed = false; });
 
-		await _api.SetupStorageAsync(new StorageSetupRequest
+		try
 		{
-			RaidLevel = raidLevel,
-			Devices = disks
-		});
+			await _api.SetupStorageAsync(new StorageSetupRequest
+			{
+				RaidLevel = raidLevel,
+				Devices = disks
+			});
+		}
+		catch (Exception ex)
+		{
+			// The node refuses the request (e.g. no disk chosen): the form comes back and says so.
+			_logger.Error(ex, ex.Message);
+			await Dispatcher.UIThread.InvokeAsync(() => { IsInProgress = false; HasFailed = true; });
+		}
 	}
 
 	/// <summary>

@@ -6,10 +6,6 @@ using Avalonia.Media;
 using Avalonia.Media.Immutable;
 
 using DravoTec.Helpers;
-using DravoTec.Models;
-using DravoTec.Models.ControlPanel;
-using DravoTec.Services.Server;
-using DravoTec.ViewModels.ControlPanel.Dashboards.Boxes;
 
 
 namespace DravoTec.Controls.ControlPanel.Dashboards.Boxes
