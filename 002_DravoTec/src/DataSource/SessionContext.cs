@@ -255,6 +255,7 @@ public class SessionContext : ReactiveObject, IDisposable
                         .Select(v => v.Key.ToString()).ToList();
 
                     Providers = providers
+                        .OrderByDescending(v => v.Key == EIdProvider.ManagementService)
                         .Select(v => v.Key.ToString());
                     if (string.IsNullOrEmpty(SelectedProvider))
                     {

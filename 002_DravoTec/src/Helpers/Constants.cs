@@ -15,7 +15,7 @@ namespace DravoTec.Helpers
         /// <summary>
         /// The address the node pings to test connectivity; the environment variable overrides the default.
         /// </summary>
-        public static readonly string ConnectivityTestEndpoint =
+        public static string ConnectivityTestEndpoint =>
             System.Environment.GetEnvironmentVariable(EnvironmentConnectivityTestEndpoint) ?? DefaultConnectivityTestEndpoint;
     }
 }
