@@ -7,11 +7,11 @@ namespace ManagementServiceControl;
 /// </summary>
 public class EldalinOne
 {
+    private readonly IClusterNode _node;
+
     public EldalinOne(IClusterNode node)
     {
         ArgumentNullException.ThrowIfNull(node);
-        Node = node;
+        _node = node;
     }
-
-    public IClusterNode Node { get; }
 }

@@ -153,10 +153,7 @@ public class ControlPanelTests : IClassFixture<RegisteredGarbeTixServer>, IDispo
     [AvaloniaFact]
     public async Task TapeLibraryLoadsAndUnloads()
     {
-        var root = new DirectoryInfo(AppContext.BaseDirectory);
-        while (!File.Exists(Path.Combine(root.FullName, "Eldalin.slnx")))
-            root = root.Parent!;
-        var tape = new ProcessStartInfo("python3", Path.Combine(root.FullName, "stubs", "tape-service.py"));
+        var tape = new ProcessStartInfo("python3", Path.Combine(_server.Stubs, "tape-service.py"));
         tape.Environment["TAPE_SETTLE_SECONDS"] = "1";
         using var tapeService = Process.Start(tape)!;
         try

@@ -18,20 +18,20 @@ public class GarbeTixServer : IDisposable
         var root = new DirectoryInfo(AppContext.BaseDirectory);
         while (!File.Exists(Path.Combine(root.FullName, "Eldalin.slnx")))
             root = root.Parent!;
-        var stubs = Path.Combine(root.FullName, "stubs");
+        Stubs = Path.Combine(root.FullName, "stubs");
         var configuration = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd('/')).Parent!.Name;
         var garbeTix = Path.Combine(root.FullName, "013_GarbeTix", "src", "bin", configuration, "net10.0");
 
         var managementPort = freePort();
         Url = $"http://127.0.0.1:{freePort()}";
-        var management = new ProcessStartInfo("python3", Path.Combine(stubs, "management-service.py"));
+        var management = new ProcessStartInfo("python3", Path.Combine(Stubs, "management-service.py"));
         management.Environment["MANAGEMENT_PORT"] = managementPort.ToString();
         _processes.Add(Process.Start(management)!);
 
         var server = new ProcessStartInfo("dotnet", $"GarbeTix.dll --urls {Url}") { WorkingDirectory = garbeTix };
-        server.Environment["PATH"] = Path.Combine(stubs, "bin") + ":" + Environment.GetEnvironmentVariable("PATH");
-        server.Environment["ELDALIN_HOST_DEVICE_ID_PATH"] = Path.Combine(stubs, "dmi", "product_uuid");
-        server.Environment["ELDALIN_SERIAL_NUMBER_PATH"] = Path.Combine(stubs, "dmi", "product_serial");
+        server.Environment["PATH"] = Path.Combine(Stubs, "bin") + ":" + Environment.GetEnvironmentVariable("PATH");
+        server.Environment["ELDALIN_HOST_DEVICE_ID_PATH"] = Path.Combine(Stubs, "dmi", "product_uuid");
+        server.Environment["ELDALIN_SERIAL_NUMBER_PATH"] = Path.Combine(Stubs, "dmi", "product_serial");
         server.Environment["ELDALIN_DEFAULT_TEST_ADDRESS"] = "127.0.0.1";
         StubState = Directory.CreateTempSubdirectory("eldalin-stubs-").FullName;
         server.Environment["ELDALIN_STUB_STATE"] = StubState;
@@ -55,6 +55,9 @@ public class GarbeTixServer : IDisposable
     }
 
     public string Url { get; }
+
+    /// <summary>The stubs/ folder of the work tree.</summary>
+    public string Stubs { get; }
 
     /// <summary>The state directory of the host stand-ins this server uses.</summary>
     public string StubState { get; }

@@ -27,8 +27,8 @@ public class InstallerTests
     /// <summary>The address the installer sends with the working mode: this machine, as stubs/env.sh sets it.</summary>
     [ModuleInitializer]
     internal static void pointConnectivityTestAtThisMachine() =>
-        Environment.SetEnvironmentVariable("ELDALIN_CONNECTIVITY_TEST_ENDPOINT",
-            Environment.GetEnvironmentVariable("ELDALIN_CONNECTIVITY_TEST_ENDPOINT") ?? "127.0.0.1");
+        Environment.SetEnvironmentVariable("ELDALIN_DEFAULT_TEST_ADDRESS",
+            Environment.GetEnvironmentVariable("ELDALIN_DEFAULT_TEST_ADDRESS") ?? "127.0.0.1");
 
     [AvaloniaFact]
     public async Task WorkingMode_Isolated_IsSetAndNextStepShows()
@@ -181,7 +181,6 @@ public class InstallerTests
     /// </summary>
     private sealed class FreshNode : IDisposable
     {
-        private static readonly string Root = findRoot();
         private readonly GarbeTixServer _server;
 
         public FreshNode()
@@ -218,7 +217,7 @@ public class InstallerTests
                     { DataStream = new MemoryStream(Encoding.UTF8.GetBytes(manifest)) });
             }
 
-            run(Path.Combine(Root, "stubs/bin/docker"), "load", "-i", archive);
+            run(Path.Combine(_server.Stubs, "bin", "docker"), "load", "-i", archive);
         }
 
         public string Configuration(string name) => run("python3", "-c",
@@ -247,14 +246,6 @@ public class InstallerTests
             process.WaitForExit();
             Assert.True(process.ExitCode == 0, command);
             return output;
-        }
-
-        private static string findRoot()
-        {
-            var directory = new DirectoryInfo(System.AppContext.BaseDirectory);
-            while (!File.Exists(Path.Combine(directory.FullName, "Eldalin.slnx")))
-                directory = directory.Parent!;
-            return directory.FullName;
         }
     }
 }

@@ -11,7 +11,7 @@ namespace DravoTec.Helpers
         /// </summary>
         public const string ApiUrl = "http://localhost:5000";
         public const string DefaultConnectivityTestEndpoint = "1.1.1.1";
-        public const string EnvironmentConnectivityTestEndpoint = "ELDALIN_CONNECTIVITY_TEST_ENDPOINT";
+        public const string EnvironmentConnectivityTestEndpoint = "ELDALIN_DEFAULT_TEST_ADDRESS";
         /// <summary>
         /// The address the node pings to test connectivity; the environment variable overrides the default.
         /// </summary>

@@ -44,9 +44,6 @@ public static class SystemdUnitFileExtensions
 
         builder.AppendLine().AppendLine("[Install]");
         append(builder, "WantedBy", file.Install.WantedBy);
-        append(builder, "RequiredBy", file.Install.RequiredBy);
-        append(builder, "Alias", file.Install.Alias);
-        append(builder, "Also", file.Install.Also);
 
         return builder.ToString();
     }

@@ -8,8 +8,5 @@ namespace LinuxHost.Services
     public class SystemdInstall
     {
         public string[] WantedBy { get; set; } = Array.Empty<string>();
-        public string[] RequiredBy { get; set; } = Array.Empty<string>();
-        public string[] Alias { get; set; } = Array.Empty<string>();
-        public string[] Also { get; set; } = Array.Empty<string>();
     }
 }

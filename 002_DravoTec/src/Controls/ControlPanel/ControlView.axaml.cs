@@ -6,7 +6,7 @@ public partial class ControlView : UserControl
 {
     public ControlView()
     {
-        // Loads the XAML layout; its bindings expect a ControlPanelViewModel DataContext.
+        // Loads the XAML layout; its bindings expect an AppContext DataContext.
         InitializeComponent();
     }
 }

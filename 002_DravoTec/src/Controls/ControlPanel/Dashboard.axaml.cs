@@ -6,7 +6,7 @@ public partial class Dashboard : UserControl
 {
     public Dashboard()
     {
-        // Loads the XAML list; its bindings read Storage and Network from ControlPanelViewModel.
+        // Loads the XAML list; its bindings read Storage and Network from AppContext.
         InitializeComponent();
     }
 }

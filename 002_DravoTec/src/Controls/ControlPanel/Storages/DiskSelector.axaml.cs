@@ -8,7 +8,7 @@ namespace DravoTec.Controls.ControlPanel.Storages;
 public partial class DiskSelector : UserControl
 {
     /// <summary>
-    /// Code-behind for the XAML view; data context must be a DiskViewModel.
+    /// Code-behind for the XAML view; data context must be a StorageDeviceModel.
     /// </summary>
     public DiskSelector()
     {

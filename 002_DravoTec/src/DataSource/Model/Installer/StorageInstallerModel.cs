@@ -76,7 +76,7 @@ public class StorageInstallerModel : ReactiveObject
 
 	/// <summary>
 	/// Polls the disk list every 10 seconds until cancelled or until the node status is
-	/// ConfiguringStorage or Finished.
+	/// StorageConfigured or Finished.
 	/// </summary>
 	private async Task monitor()
 	{

@@ -8,7 +8,7 @@ namespace DravoTec.Controls.ControlPanel.Dashboards.Boxes;
 public partial class DiskBox : UserControl
 {
     /// <summary>
-    /// Binds without compiled bindings, so IsHealthy, Name and Capacity resolve by name from
+    /// Binds without compiled bindings, so SmartOk, Path and Capacity resolve by name from
     /// whatever DataContext is set.
     /// </summary>
     public DiskBox()

@@ -5,7 +5,7 @@ namespace DravoTec.Controls.ControlPanel.Dashboards.Boxes;
 public partial class NetworkBox : UserControl
 {
     /// <summary>
-    /// Layout and bindings live in NetworkBox.axaml; DataContext must be a NetworkBoxViewModel.
+    /// Layout and bindings live in NetworkBox.axaml; DataContext must be a NetworkAdapter.
     /// </summary>
     public NetworkBox()
     {

@@ -14,7 +14,7 @@ namespace DravoTec.Controls.ControlPanel.Dashboards.Boxes
     {
         /// <summary>
         /// Code-behind only loads the XAML; name, usage bar and capacity text all come from
-        /// bindings to VolumeBoxViewModel.
+        /// bindings to the Volume.
         /// </summary>
         public VolumeBox()
         {
