@@ -108,7 +108,7 @@ public class LoginTests(RegisteredGarbeTixServer server) : WindowTest, IClassFix
     }
 
     [AvaloniaFact]
-    public async Task Login_WithAWrongPassword_StaysOnTheLoginScreen()
+    public async Task Login_WithAWrongPassword_ShowsTheError()
     {
         var (window, context) = open(server.Url);
         await waitUntil(() => !context.Session.IsInAction);
@@ -119,6 +119,8 @@ public class LoginTests(RegisteredGarbeTixServer server) : WindowTest, IClassFix
 
         Assert.False(context.Session.IsLoggedIn);
         Assert.True(find<AuthorizationView>(window).IsVisible);
+        Assert.True(find<AuthorizationView>(window).GetVisualDescendants().OfType<Border>()
+            .Single(b => b.Classes.Contains("error")).IsEffectivelyVisible);
         Assert.False(isOnNextScreen(window));
     }
 }

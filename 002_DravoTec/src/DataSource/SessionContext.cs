@@ -99,6 +99,14 @@ public class SessionContext : ReactiveObject, IDisposable
         set { this.RaiseAndSetIfChanged(ref _isInAction, value); }
     }
 
+    private bool _hasLoginFailed;
+
+    public bool HasLoginFailed
+    {
+        get { return _hasLoginFailed; }
+        set { this.RaiseAndSetIfChanged(ref _hasLoginFailed, value); }
+    }
+
     public bool IsPowerOffMenuVisible
     {
         get { return _isPowerOffMenuVisible; }
@@ -184,13 +192,15 @@ public class SessionContext : ReactiveObject, IDisposable
             // The form credentials are cleared only on success; on failure they stay for another
             // attempt.
             IsLoggedIn = true;
+            HasLoginFailed = false;
             FormUsername = "";
             FormPassword = "";
         }
         catch (Exception e)
         {
             IsLoggedIn = false;
-            // Failures are logged at Info level and only flip IsLoggedIn back to false.
+            // Failures are logged at Info level, and the login form says so.
+            HasLoginFailed = true;
             _logger.Info(e, e.Message);
         }
     }
