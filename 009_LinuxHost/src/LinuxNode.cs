@@ -324,7 +324,8 @@ public class LinuxNode : IClusterNode
     {
         var status = await evaluateNodeConfigurationStatus();
 
-        _configurationStatus = status;
+        // A refresh that ended during this first evaluation read newer settings; it stays.
+        _configurationStatus ??= status;
 
         using var ping = new Ping();
 

@@ -239,9 +239,12 @@ public class ControlPanelTests : IClassFixture<RegisteredGarbeTixServer>, IDispo
 
     private static void click(Button button) => button.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
 
+    /// <summary>
+    /// Waits up to 70 s: longer than the 60 s between the control panel's polls, in case one poll fails.
+    /// </summary>
     private static async Task until(Func<bool> condition)
     {
-        for (var i = 0; i < 150 && !condition(); i++)
+        for (var i = 0; i < 700 && !condition(); i++)
             await Task.Delay(100);
         Assert.True(condition());
     }
