@@ -26,11 +26,15 @@ public static class TestApp
 /// <summary>
 /// The main window with its AppContext, as App builds it for the desktop.
 /// </summary>
-public abstract class WindowTest
+public abstract class WindowTest : IDisposable
 {
-    protected static (MainWindow Window, AppContext Context) open(string apiUrl)
+    private readonly CancellationTokenSource _cancellation = new();
+
+    public void Dispose() => _cancellation.Cancel();
+
+    protected (MainWindow Window, AppContext Context) open(string apiUrl)
     {
-        var context = new AppContext(apiUrl, CancellationToken.None);
+        var context = new AppContext(apiUrl, _cancellation.Token);
         var window = new MainWindow { DataContext = context };
         window.Show();
         return (window, context);
