@@ -260,6 +260,11 @@ public class LinuxNode : IClusterNode
         await db.SaveChangesAsync(_cancellationToken);
     }
 
+    /// <summary>
+    /// Quotes a value as one shell word for the command lines ExecuteAsync runs.
+    /// </summary>
+    internal static string EscapeShellArgument(string value) => "'" + (value ?? string.Empty).Replace("'", "'\\''") + "'";
+
     internal async Task<string> ExecuteAsync(string command, string? parameters = null, CancellationToken cancellationToken = default)
     {
         var commandLine = $"-c \"{command} {parameters}\"";

@@ -115,10 +115,10 @@ public class LogicalVolumeManager : IDiskManager
     public async Task<VirtualDiskGroup> CreateVirtualDiskGroupAsync(string name, IEnumerable<PhysicalDisk> physicalDisks,
         CancellationToken cancellationToken = default)
     {
-        var paths = string.Join(' ', physicalDisks.Select(d => escapeShellArgument(d.Path)));
+        var paths = string.Join(' ', physicalDisks.Select(d => LinuxNode.EscapeShellArgument(d.Path)));
 
         await _node.ExecuteAsync("pvcreate", $"-y {paths}", cancellationToken);
-        await _node.ExecuteAsync("vgcreate", $"{escapeShellArgument(name)} {paths}", cancellationToken);
+        await _node.ExecuteAsync("vgcreate", $"{LinuxNode.EscapeShellArgument(name)} {paths}", cancellationToken);
 
         return await findGroupAsync(name, cancellationToken)
                ?? throw new HostException($"Unable to create volume group {name}");
@@ -130,7 +130,7 @@ public class LogicalVolumeManager : IDiskManager
     public async Task AddMountPointAsync(VirtualDisk volume, string path)
     {
         Directory.CreateDirectory(path);
-        var unitName = (await _node.ExecuteAsync("systemd-escape", $"-p --suffix=mount {escapeShellArgument(path)}")).Trim();
+        var unitName = (await _node.ExecuteAsync("systemd-escape", $"-p --suffix=mount {LinuxNode.EscapeShellArgument(path)}")).Trim();
 
         var unit = new SystemdUnitFile
         {
@@ -180,18 +180,18 @@ public class LogicalVolumeManager : IDiskManager
         if (options.Stripes > 0)
             stripes = options.Stripes;
 
-        var arguments = $"-y --type {type} -l {allocation}%VG -n {escapeShellArgument(name)}";
+        var arguments = $"-y --type {type} -l {allocation}%VG -n {LinuxNode.EscapeShellArgument(name)}";
         if (stripes > 0)
             arguments += $" -i {stripes}";
         if (options.Mirrors > 0)
             arguments += $" -m {options.Mirrors}";
 
-        await _node.ExecuteAsync("lvcreate", $"{arguments} {escapeShellArgument(group.Name)}");
+        await _node.ExecuteAsync("lvcreate", $"{arguments} {LinuxNode.EscapeShellArgument(group.Name)}");
 
         var volume = (await findGroupAsync(group.Name, default))?.VirtualDisks.FirstOrDefault(v => v.Name == name)
                      ?? throw new HostException($"Unable to create volume {name}");
 
-        await _node.ExecuteAsync("mkfs", $"-t ext4 {escapeShellArgument(volume.Path)}");
+        await _node.ExecuteAsync("mkfs", $"-t ext4 {LinuxNode.EscapeShellArgument(volume.Path)}");
 
         return volume;
     }
@@ -209,6 +209,4 @@ public class LogicalVolumeManager : IDiskManager
 
     private static IEnumerable<BlockDevice> flatten(IEnumerable<BlockDevice> devices)
         => devices.SelectMany(d => flatten(d.Children ?? []).Prepend(d));
-
-    private static string escapeShellArgument(string value) => "'" + (value ?? string.Empty).Replace("'", "'\\''") + "'";
 }

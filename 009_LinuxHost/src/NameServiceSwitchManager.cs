@@ -38,7 +38,7 @@ public class NameServiceSwitchManager : IUserManager
     /// </summary>
     public async Task<UserInformation> GetUserInfoAsync(string username, string password, string oneTimePassword)
     {
-        var quotedUsername = escapeShellArgument(username);
+        var quotedUsername = LinuxNode.EscapeShellArgument(username);
 
         var account = (await _node.ExecuteAsync($"getent passwd {quotedUsername}")).Trim().Split(':');
         if (account.Length < 7)
@@ -78,9 +78,4 @@ public class NameServiceSwitchManager : IUserManager
 
     [DllImport("libcrypt.so.1", CharSet = CharSet.Ansi)]
     private static extern IntPtr crypt(string key, string setting);
-
-    private static string escapeShellArgument(string value)
-    {
-        return "'" + (value ?? string.Empty).Replace("'", "'\\''") + "'";
-    }
 }

@@ -51,7 +51,7 @@ public class ServiceManager : IServiceManager
         await _node.ExecuteAsync("systemctl", $"disable --now {unitName(service)}", cancellationToken);
         File.Delete(Path.Combine(Constants.SystemdUnitDirectoryPath, unitName(service)));
         await _node.ExecuteAsync("systemctl", "daemon-reload", cancellationToken);
-        await _node.ExecuteAsync("docker", $"rm -f {escapeShellArgument(service.Name)}", cancellationToken);
+        await _node.ExecuteAsync("docker", $"rm -f {LinuxNode.EscapeShellArgument(service.Name)}", cancellationToken);
 
         await using var db = await openAsync(cancellationToken);
         await db.Services.Where(s => s.Id == id).ExecuteDeleteAsync(cancellationToken);
@@ -136,14 +136,14 @@ public class ServiceManager : IServiceManager
 
     public async Task<bool> IsImageAvailableAsync(string containerImage, CancellationToken cancellationToken = default)
     {
-        var output = await _node.ExecuteAsync("docker", $"images -q {escapeShellArgument(containerImage)}", cancellationToken);
+        var output = await _node.ExecuteAsync("docker", $"images -q {LinuxNode.EscapeShellArgument(containerImage)}", cancellationToken);
 
         return !string.IsNullOrWhiteSpace(output);
     }
 
     public async Task ImportDockerImageAsync(string path, CancellationToken cancellationToken)
     {
-        await _node.ExecuteAsync("docker", $"load -i {escapeShellArgument(path)}", cancellationToken);
+        await _node.ExecuteAsync("docker", $"load -i {LinuxNode.EscapeShellArgument(path)}", cancellationToken);
     }
 
     public void Dispose()
@@ -173,7 +173,7 @@ public class ServiceManager : IServiceManager
     private async Task runPostRunActionAsync(Service service, CancellationToken cancellationToken)
     {
         if (service.Configuration is DockerContainer { PostRunAction: { Length: > 0 } action })
-            await _node.ExecuteAsync("docker", $"exec {escapeShellArgument(service.Name)} {action}", cancellationToken);
+            await _node.ExecuteAsync("docker", $"exec {LinuxNode.EscapeShellArgument(service.Name)} {action}", cancellationToken);
     }
 
     /// <summary>
@@ -246,6 +246,4 @@ public class ServiceManager : IServiceManager
     /// </summary>
     private static string escapeUnitArgument(string value)
         => "\"" + value.Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("%", "%%").Replace("$", "$$") + "\"";
-
-    private static string escapeShellArgument(string value) => "'" + (value ?? string.Empty).Replace("'", "'\\''") + "'";
 }
