@@ -233,6 +233,7 @@ public class InstallerTests
 
         private static void clear()
         {
+            Directory.CreateDirectory("/srv/eldalin");
             foreach (var name in new[] { "system.db", "system.db-shm", "system.db-wal", ".initialized", ".s3_configuration" })
                 File.Delete(Path.Combine("/srv/eldalin", name));
         }

@@ -30,6 +30,7 @@ public sealed class GarbeTixFixture : WebApplicationFactory<Program>
         Environment.SetEnvironmentVariable("ELDALIN_SERIAL_NUMBER_PATH", Path.Combine(stubs, "dmi", "product_serial"));
         Environment.SetEnvironmentVariable("ELDALIN_DEFAULT_TEST_ADDRESS", "127.0.0.1");
         Environment.SetEnvironmentVariable("ELDALIN_STUB_STATE", Directory.CreateTempSubdirectory("eldalin-stubs-").FullName);
+        Directory.CreateDirectory("/srv/eldalin");
         foreach (var file in new[] { "system.db", "system.db-wal", "system.db-shm", ".initialized" })
             File.Delete(Path.Combine("/srv/eldalin", file));
 

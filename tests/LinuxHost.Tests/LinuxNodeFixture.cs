@@ -21,6 +21,7 @@ public sealed class LinuxNodeFixture : IDisposable
         Environment.SetEnvironmentVariable("ELDALIN_DEFAULT_TEST_ADDRESS", "127.0.0.1");
         UseFreshHost();
 
+        Directory.CreateDirectory("/srv/eldalin");
         File.Delete("/srv/eldalin/system.db");
         File.Delete("/srv/eldalin/.initialized");
         Node = new LinuxNode(_cancellation.Token);
