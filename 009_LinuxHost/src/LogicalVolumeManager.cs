@@ -180,6 +180,10 @@ public class LogicalVolumeManager : IDiskManager
         if (options.Stripes > 0)
             stripes = options.Stripes;
 
+        // lvcreate refuses a name the group already has, but its exit code is not seen: the old volume must not be formatted.
+        if ((await findGroupAsync(group.Name, default))?.VirtualDisks.Any(v => v.Name == name) == true)
+            throw new HostException($"Unable to create volume {name}");
+
         var arguments = $"-y --type {type} -l {allocation}%VG -n {LinuxNode.EscapeShellArgument(name)}";
         if (stripes > 0)
             arguments += $" -i {stripes}";

@@ -74,7 +74,7 @@ public class LinuxNodeTests : IClassFixture<LinuxNodeFixture>
     }
 
     [Fact]
-    public async Task StorageRefusesDisksInUseAndRaidLevelsTheDisksCannotCarry()
+    public async Task StorageRefusesDisksInUseRaidLevelsTheDisksCannotCarryAndTakenVolumeNames()
     {
         _fixture.UseFreshHost();
         var disks = await _node.DiskManager.GetPhysicalDisksAsync().ToListAsync();
@@ -86,6 +86,10 @@ public class LinuxNodeTests : IClassFixture<LinuxNodeFixture>
             disks.Where(d => d.Path is "/dev/sdb" or "/dev/sdc"));
         await Assert.ThrowsAsync<HostException>(() =>
             group.CreateVirtualDiskAsync("eldalin-lv", 100, new VolumeOptions { RaidLevel = ERaidLevel.StripedParity }));
+
+        // A name the group already holds is refused instead of formatting the volume that has it.
+        await group.CreateVirtualDiskAsync("vol1", 50, new VolumeOptions());
+        await Assert.ThrowsAsync<HostException>(() => group.CreateVirtualDiskAsync("vol1", 10, new VolumeOptions()));
     }
 
     [Fact]
