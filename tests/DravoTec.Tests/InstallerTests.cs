@@ -114,6 +114,24 @@ public class InstallerTests
     }
 
     [AvaloniaFact]
+    public async Task Services_EmptyLicenceKey_FormSaysSo()
+    {
+        using var node = new FreshNode();
+        await node.ConfigureStorage();
+        using var ui = new Ui(node.Url);
+        var services = ui.Get<ConfigureServices>();
+        await until(() => services.IsVisible && services.GetVisualDescendants().OfType<TextBox>().Any());
+
+        await click(services, "Skonfiguruj");
+
+        var error = services.GetVisualDescendants().OfType<Border>().Single(b => b.Classes.Contains("error"));
+        await until(() => error.IsVisible);
+        Assert.True(services.GetVisualDescendants().OfType<StackPanel>().Single(p => p.Classes.Contains("form-group")).IsVisible);
+        Assert.Equal(string.Empty, node.Configuration("eldalin-one.license-key"));
+        Assert.Equal(ENodeStatus.ClusterConfigured, await node.Api.GetNodeStatusAsync());
+    }
+
+    [AvaloniaFact]
     public async Task Finish_Finalize_MarksNodeInitialized()
     {
         using var node = new FreshNode();

@@ -30,14 +30,32 @@ public class ServiceInstallerModel : ReactiveObject
 		get => _isInProgress;
 		set => this.RaiseAndSetIfChanged(ref _isInProgress, value);
 	}
+	public bool HasFailed
+	{
+		get => _hasFailed;
+		set => this.RaiseAndSetIfChanged(ref _hasFailed, value);
+	}
+	private bool _hasFailed;
+
 	public async Task ConfigureServices(string licenseKey)
 	{
 		// IsInProgress is set on the UI thread because a view binds to it.
-		await Dispatcher.UIThread.InvokeAsync(() => IsInProgress = true);
+		await Dispatcher.UIThread.InvokeAsync(() => { IsInProgress = true; HasFailed = false; });
 
-		await _api.SetupServicesAsync(new ServiceSetupRequest
+		try
 		{
-			LicenseKey = licenseKey
-		});
+			await _api.SetupServicesAsync(new ServiceSetupRequest
+			{
+				LicenseKey = licenseKey
+			});
+		}
+		catch (Exception ex)
+		{
+			// The node refuses the request (e.g. no licence key) or cannot be reached: the form comes back and says so.
+			_logger.Error(ex, ex.Message);
+			await Dispatcher.UIThread.InvokeAsync(() => { IsInProgress = false; HasFailed = true; });
+		}
 	}
+
+	private static readonly NLog.Logger _logger = NLog.LogManager.GetCurrentClassLogger();
 }
