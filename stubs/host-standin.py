@@ -1,12 +1,14 @@
 #!/usr/bin/env python3
 """Stand-in for the Linux appliance host commands that cannot run on a build/test machine:
-lsblk, smartctl, pvcreate/vgcreate/lvcreate, pvs/vgs/lvs, mkfs, mount, systemctl, docker and netplan.
+lsblk, smartctl, pvcreate/vgcreate/lvcreate, pvs/vgs/lvs, mkfs, mount/umount, systemctl, docker and netplan,
+and insert-medium, which puts an update medium into the stand-in machine.
 Each command in stubs/bin calls this file with its own name. The host's disks, LVM, file systems,
 mounts, systemd units, docker images/containers/networks and the applied netplan configuration are
 kept as JSON in $ELDALIN_STUB_STATE/state.json (default /tmp/eldalin-stubs); every command reads and
 changes that state the way the real command changes the host. Nothing on the real host is touched
-except what systemctl starts (which is again a stand-in) and the directories a mount needs."""
-import fcntl, glob, hashlib, json, os, random, re, shlex, string, subprocess, sys, tarfile
+except what systemctl starts (which is again a stand-in), the directories a mount needs and the files that
+an update medium shows where it is mounted."""
+import fcntl, glob, hashlib, json, os, random, re, shlex, shutil, string, subprocess, sys, tarfile
 
 STATE_DIR = os.environ.get("ELDALIN_STUB_STATE", "/tmp/eldalin-stubs")
 UNIT_DIR = "/etc/systemd/system"
@@ -178,6 +180,43 @@ def mount(state, argv):
     if rest[1] in points:
         fail("mount: %s: %s already mounted on %s." % (rest[1], rest[0], rest[1]), 32)
     points.append(rest[1])
+    for name in medium_files(key):
+        shutil.copy(os.path.join(STATE_DIR, "media", os.path.basename(key), name), rest[1])
+
+
+def umount(state, argv):
+    _, rest = options(argv, {"-l", "-f", "-q"}, set())
+    if len(rest) != 1:
+        fail("umount: bad usage")
+    for key, points in state["mounts"].items():
+        if rest[0] in points or rest[0] == key and points:
+            point = rest[0] if rest[0] in points else points[-1]
+            points.remove(point)
+            for name in medium_files(key):
+                os.remove(os.path.join(point, name))
+            return
+    fail("umount: %s: not mounted." % rest[0], 32)
+
+
+# ---- update media ---------------------------------------------------------------------------
+def medium_files(key):
+    """The files of an update medium, which its file system shows where it is mounted."""
+    folder = os.path.join(STATE_DIR, "media", os.path.basename(key))
+    return sorted(os.listdir(folder)) if os.path.isdir(folder) else []
+
+
+def insert_medium(state, argv):
+    """No host command: an update medium holding these files is put into a free port of the machine,
+    where it shows as a hot-removable disk with its own file system."""
+    path = next("/dev/sd" + c for c in string.ascii_lowercase if "/dev/sd" + c not in state["disks"])
+    folder = os.path.join(STATE_DIR, "media", os.path.basename(path))
+    os.makedirs(folder, exist_ok=True)
+    for f in argv:
+        shutil.copy(f, folder)
+    state["disks"][path] = {"vendor": "USB", "model": "UPDATE MEDIUM", "serial": "USB" + os.urandom(4).hex().upper(),
+                            "size": 8 * GIB, "hotplug": True, "smart": True}
+    state["fs"][path] = "vfat"
+    print(path)
 
 
 # ---- LVM ------------------------------------------------------------------------------------
@@ -501,10 +540,10 @@ def save(state):
 def main():
     command, argv = sys.argv[1], sys.argv[2:]
     os.makedirs(STATE_DIR, exist_ok=True)
-    handlers = {"lsblk": lsblk, "smartctl": smartctl, "mkfs": mkfs, "mount": mount, "pvcreate": pvcreate,
+    handlers = {"lsblk": lsblk, "smartctl": smartctl, "mkfs": mkfs, "mount": mount, "umount": umount, "pvcreate": pvcreate,
                 "vgcreate": vgcreate, "lvcreate": lvcreate, "pvs": lambda s, a: report(s, a, "pv"),
                 "vgs": lambda s, a: report(s, a, "vg"), "lvs": lambda s, a: report(s, a, "lv"),
-                "systemctl": systemctl, "docker": docker, "netplan": netplan}
+                "systemctl": systemctl, "docker": docker, "netplan": netplan, "insert-medium": insert_medium}
     # One command at a time changes the state; systemctl lets the commands it starts take the lock.
     lock = open(os.path.join(STATE_DIR, "lock"), "w")
     if os.environ.get("ELDALIN_STUB_LOCKED") != "1":

@@ -188,8 +188,20 @@ public class ControlPanelTests : IClassFixture<RegisteredGarbeTixServer>, IDispo
     [AvaloniaFact]
     public async Task TaskBarShowsARunningTask()
     {
-        // The host stand-ins wait for this lock, so the volume task stays running while it is held.
-        var standIns = new FileStream(Path.Combine(_server.StubState, "lock"), FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None);
+        // The host stand-ins wait for this lock, so the volume task stays running while it is held; a stand-in
+        // command of the node's own polls may hold it for a moment.
+        FileStream? standIns = null;
+        while (standIns is null)
+        {
+            try
+            {
+                standIns = new FileStream(Path.Combine(_server.StubState, "lock"), FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None);
+            }
+            catch (IOException)
+            {
+                await Task.Delay(20);
+            }
+        }
         await client().CreateVirtualDiskAsync(Guid.NewGuid(), new CreateVolumeRequest { Name = "task-volume", RaidLevel = 0, PercentageAllocation = 50 });
         var (window, _) = await openAsync();
 

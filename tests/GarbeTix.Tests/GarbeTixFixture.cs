@@ -8,6 +8,7 @@ using HostDefinition.Cluster;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.DependencyInjection;
+using UpdateLibrary;
 using Xunit;
 
 namespace GarbeTix.Tests;
@@ -21,10 +22,11 @@ public sealed class GarbeTixFixture : WebApplicationFactory<Program>
 {
     private readonly List<Process> _standIns = [];
     private readonly int _managementPort;
+    private readonly string _stubs = Path.Combine(findRoot(), "stubs");
 
     public GarbeTixFixture()
     {
-        var stubs = Path.Combine(findRoot(), "stubs");
+        var stubs = _stubs;
         Environment.SetEnvironmentVariable("PATH", Path.Combine(stubs, "bin") + ":" + Environment.GetEnvironmentVariable("PATH"));
         Environment.SetEnvironmentVariable("ELDALIN_HOST_DEVICE_ID_PATH", Path.Combine(stubs, "dmi", "product_uuid"));
         Environment.SetEnvironmentVariable("ELDALIN_SERIAL_NUMBER_PATH", Path.Combine(stubs, "dmi", "product_serial"));
@@ -57,17 +59,32 @@ public sealed class GarbeTixFixture : WebApplicationFactory<Program>
     /// </summary>
     public async Task ImportImagesAsync(params string[] tags)
     {
-        var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".tar");
-        await using (var tar = new TarWriter(File.Create(path)))
-        {
-            var manifest = new[] { new { Config = Guid.NewGuid().ToString("N") + ".json", RepoTags = tags } };
-            await tar.WriteEntryAsync(new PaxTarEntry(TarEntryType.RegularFile, "manifest.json")
-            {
-                DataStream = new MemoryStream(JsonSerializer.SerializeToUtf8Bytes(manifest))
-            });
-        }
+        await Node.ServiceManager.ImportDockerImageAsync(await writeImageArchiveAsync(tags), CancellationToken.None);
+    }
 
-        await Node.ServiceManager.ImportDockerImageAsync(path, CancellationToken.None);
+    /// <summary>
+    /// An update package (003's format) holding one docker image archive with these tags.
+    /// </summary>
+    public async Task<string> PackImagesAsync(params string[] tags)
+    {
+        var archive = await writeImageArchiveAsync(tags);
+        var path = Path.ChangeExtension(archive, ".package");
+        await using var output = File.Create(path);
+        await UpdateManager.Pack(output, [new UpdateElement
+        {
+            Type = EElementType.DockerImage, Name = "images.tar", Path = archive, Size = new FileInfo(archive).Length
+        }]);
+
+        return path;
+    }
+
+    /// <summary>
+    /// Puts an update medium holding these files into the stand-in machine (stubs/insert-medium); gives its device.
+    /// </summary>
+    public string InsertMedium(params string[] files)
+    {
+        using var process = Process.Start(new ProcessStartInfo(Path.Combine(_stubs, "insert-medium"), files) { RedirectStandardOutput = true })!;
+        return process.StandardOutput.ReadToEnd().Trim();
     }
 
     protected override void ConfigureWebHost(IWebHostBuilder builder)
@@ -81,6 +98,19 @@ public sealed class GarbeTixFixture : WebApplicationFactory<Program>
             process.Kill(true);
         File.Delete("/srv/eldalin/.initialized");
         base.Dispose(disposing);
+    }
+
+    private static async Task<string> writeImageArchiveAsync(string[] tags)
+    {
+        var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".tar");
+        await using var tar = new TarWriter(File.Create(path));
+        var manifest = new[] { new { Config = Guid.NewGuid().ToString("N") + ".json", RepoTags = tags } };
+        await tar.WriteEntryAsync(new PaxTarEntry(TarEntryType.RegularFile, "manifest.json")
+        {
+            DataStream = new MemoryStream(JsonSerializer.SerializeToUtf8Bytes(manifest))
+        });
+
+        return path;
     }
 
     private void startStandIn(string script, (string Name, string Value) setting)

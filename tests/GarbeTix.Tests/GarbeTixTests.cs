@@ -1,5 +1,6 @@
 using System.Net;
 using System.Net.Http.Json;
+using System.Text.Json.Nodes;
 using Amazon.Runtime;
 using Amazon.S3;
 using CyriNor.DataObjects.Identity;
@@ -94,10 +95,13 @@ public class GarbeTixTests
         Assert.Equal(ENodeStatus.ServicesConfigured, (await getAsync<ENodeStatus>("setup/status")).Result);
         Assert.False((await getAsync<bool>("cluster/are_images_available")).Result);
 
-        await _fixture.ImportImagesAsync("zenko/cloudserver:latest-7.70.10", "eldalin/xba-images:latest", "eldalin/gitprotect-agent:latest");
-        await postAsync<string>("network/tester", "127.0.0.1");
-        Assert.True((await getAsync<bool>("cluster/are_images_available")).Result);
+        // The images come on an update medium; the node moves on by itself.
+        var package = await _fixture.PackImagesAsync("zenko/cloudserver:latest-7.70.10", "eldalin/xba-images:latest", "eldalin/gitprotect-agent:latest");
+        _fixture.InsertMedium(package);
+        for (var i = 0; i < 100 && (await getAsync<ENodeStatus>("setup/status")).Result != ENodeStatus.ServicesInstalled; i++)
+            await Task.Delay(200);
         Assert.Equal(ENodeStatus.ServicesInstalled, (await getAsync<ENodeStatus>("setup/status")).Result);
+        Assert.True((await getAsync<bool>("cluster/are_images_available")).Result);
 
         var (_, finalizeTask) = await postAsync<Guid>("setup/finalize", new { });
         var finalized = await waitForTaskAsync(finalizeTask.Result);
@@ -110,6 +114,23 @@ public class GarbeTixTests
 
         await postAsync<string>("network/tester", "127.0.0.1");
         Assert.Equal(ENodeStatus.Finished, (await getAsync<ENodeStatus>("setup/status")).Result);
+
+        // The installed package is not imported again, here on a stand-in machine without its images; a new
+        // package on the same medium shows when the medium has been read.
+        var machine = Environment.GetEnvironmentVariable("ELDALIN_STUB_STATE");
+        Environment.SetEnvironmentVariable("ELDALIN_STUB_STATE", Directory.CreateTempSubdirectory("eldalin-stubs-").FullName);
+        try
+        {
+            var medium = _fixture.InsertMedium(package, await _fixture.PackImagesAsync("eldalin/extra:1"));
+            for (var i = 0; i < 100 && !(_fixture.StandInState is var state && state["images"]!["eldalin/extra:1"] is not null &&
+                                         state["mounts"]![medium] is JsonArray { Count: 0 }); i++)
+                await Task.Delay(200);
+            Assert.Equal(["eldalin/extra:1"], _fixture.StandInState["images"]!.AsObject().Select(i => i.Key));
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("ELDALIN_STUB_STATE", machine);
+        }
     }
 
     [Fact]

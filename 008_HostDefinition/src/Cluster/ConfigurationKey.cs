@@ -10,4 +10,7 @@ public static class ConfigurationKey
     public const string PingTestAddress = "eldalin-unified-protection:dmz:test-address";
 
     public const string EldalinOneLicenseKey = "eldalin-one.license-key";
+
+    /// <summary>Ids of the update packages loaded onto the node, separated by commas.</summary>
+    public const string InstalledUpdatePackages = "eldalin-unified-protection:update:installed-packages";
 }
