@@ -69,8 +69,10 @@ public class UpdateLoader
         await _node.ExecuteAsync("mount", $"-o ro {LinuxNode.EscapeShellArgument(device)} {MountPoint}", _node.CancellationToken);
         try
         {
+            var installed = (await _node.GetConfigurationAsync(ConfigurationKey.InstalledUpdatePackages))
+                .Split(',', StringSplitOptions.RemoveEmptyEntries).Select(Guid.Parse).ToList();
             foreach (var file in Directory.GetFiles(MountPoint))
-                await loadPackageAsync(file);
+                await loadPackageAsync(file, installed);
         }
         finally
         {
@@ -78,10 +80,8 @@ public class UpdateLoader
         }
     }
 
-    private async Task loadPackageAsync(string file)
+    private async Task loadPackageAsync(string file, List<Guid> installed)
     {
-        var installed = (await _node.GetConfigurationAsync(ConfigurationKey.InstalledUpdatePackages))
-            .Split(',', StringSplitOptions.RemoveEmptyEntries).Select(Guid.Parse).ToList();
         IEnumerable<UpdateElement> elements;
         Guid packageId;
         try

@@ -22,11 +22,11 @@ public sealed class GarbeTixFixture : WebApplicationFactory<Program>
 {
     private readonly List<Process> _standIns = [];
     private readonly int _managementPort;
-    private readonly string _stubs = Path.Combine(findRoot(), "stubs");
+    private readonly string _stubs;
 
     public GarbeTixFixture()
     {
-        var stubs = _stubs;
+        var stubs = _stubs = Path.Combine(findRoot(), "stubs");
         Environment.SetEnvironmentVariable("PATH", Path.Combine(stubs, "bin") + ":" + Environment.GetEnvironmentVariable("PATH"));
         Environment.SetEnvironmentVariable("ELDALIN_HOST_DEVICE_ID_PATH", Path.Combine(stubs, "dmi", "product_uuid"));
         Environment.SetEnvironmentVariable("ELDALIN_SERIAL_NUMBER_PATH", Path.Combine(stubs, "dmi", "product_serial"));
