@@ -1,4 +1,5 @@
 using System.Diagnostics;
+using System.Net;
 using System.Text.Json.Nodes;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
@@ -97,6 +98,42 @@ public class ControlPanelTests : IClassFixture<RegisteredGarbeTixServer>, IDispo
         click(button(window, "Cofnij"));
         await until(() => !app.Network.HasUnsavedChanges);
         Assert.Empty((await client().GetNetworkDeviceAsync(adapter.Id)).Configuration!.Addresses.Where(a => a.Address.ToString() == "192.168.77.10"));
+    }
+
+    [AvaloniaFact]
+    public void IpAddressBoxKeepsAShortFormWhileItIsTyped()
+    {
+        var box = new Controls.Custom.IpAddressTextBox();
+        var text = (TextBox)box.Content!;
+        foreach (var c in "10.0.0.5")
+            text.Text += c;
+
+        Assert.Equal("10.0.0.5", text.Text);
+        Assert.Equal(IPAddress.Parse("10.0.0.5"), box.IpAddress);
+    }
+
+    [AvaloniaFact]
+    public async Task DashboardShowsAnAdapterChangedOnTheServer()
+    {
+        var (window, app) = await openAsync();
+        await until(() => find<NetworkBox>(window).Any());
+        var device = await client().GetNetworkDeviceAsync(app.Network.NetworkDevices[0].Id);
+        device.Configuration!.Addresses.Add(new CyriNor.DataObjects.Network.IPNetworkAddress { Address = IPAddress.Parse("192.168.78.10"), Mask = 24 });
+        await client().UpdateNetworkDeviceAsync(device);
+        try
+        {
+            await until(() => find<Label>(find<NetworkBox>(window).First()).Any(l => l.Content?.ToString() == "192.168.78.10"));
+        }
+        finally
+        {
+            await client().RollbackNetworkChangesAsync();
+        }
+    }
+
+    [AvaloniaFact]
+    public void NetworkContextDisposesWhileItsMonitorRuns()
+    {
+        new DataSource.AppContext(_server.Url, _cancellation.Token).Network.Dispose();
     }
 
     [AvaloniaFact]

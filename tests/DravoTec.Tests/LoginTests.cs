@@ -1,3 +1,4 @@
+using System.Net.Http.Json;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Headless;
@@ -105,6 +106,21 @@ public class LoginTests(RegisteredGarbeTixServer server) : WindowTest, IClassFix
         var (window, context) = open(server.Url);
         await waitUntil(() => !context.Session.IsInAction);
         Assert.False(context.Session.IsRegistrationAvailable);
+
+        submit(window, "operator", "s3cret");
+
+        await waitUntil(() => isOnNextScreen(window));
+    }
+
+    [AvaloniaFact]
+    public async Task Login_AfterTheFirstAccountIsRegisteredElsewhere_ShowsTheNextScreen()
+    {
+        using var fresh = new GarbeTixServer();
+        var (window, context) = open(fresh.Url);
+        await waitUntil(() => !context.Session.IsInAction && context.Session.IsRegistrationAvailable);
+        using var client = new HttpClient();
+        (await client.PostAsJsonAsync($"{fresh.Url}/api/v1/identity/register",
+            new { provider = 1, username = "operator", password = "s3cret" })).EnsureSuccessStatusCode();
 
         submit(window, "operator", "s3cret");
 

@@ -28,6 +28,8 @@ public class NetworkContext : ReactiveUI.ReactiveObject, IDisposable
 	private readonly EldalinUnifiedProtectionClient _apiClient;
 	private readonly System.Threading.CancellationToken _cancellationToken;
 
+	private readonly System.Threading.CancellationTokenSource _cancellationTokenSource;
+
 	private readonly Task _monitorTask;
 
 	private ENetworkAccessStatus _networkAccessStatus;
@@ -59,7 +61,8 @@ public class NetworkContext : ReactiveUI.ReactiveObject, IDisposable
 		ArgumentNullException.ThrowIfNull(appContext);
 
 		_apiClient = apiClient;
-		_cancellationToken = cancellationToken;
+		_cancellationTokenSource = System.Threading.CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
+		_cancellationToken = _cancellationTokenSource.Token;
 
 		Parent = appContext;
 
@@ -180,8 +183,8 @@ public class NetworkContext : ReactiveUI.ReactiveObject, IDisposable
 			this.IsDmzNode = isDmzMode;
 		});
 
-		await refreshNetworkStatus();
-		await refreshNetworkDevices();
+		await Dispatcher.UIThread.InvokeAsync(refreshNetworkStatus);
+		await Dispatcher.UIThread.InvokeAsync(refreshNetworkDevices);
 	}
 
 	private async Task getNodeIpAddresses()
@@ -235,6 +238,7 @@ public class NetworkContext : ReactiveUI.ReactiveObject, IDisposable
 		{
 			// When no adapter matches, FirstOrDefault gives null and IndexOf returns -1.
 			var lanIndex = LocalAreaNetworks.IndexOf(LocalAreaNetworks.FirstOrDefault(n => n.Id.Equals(device.Id)));
+			var isLanUpdated = false;
 			if (lanIndex >= 0)
 			{
 				var existingLan = LocalAreaNetworks[lanIndex];
@@ -245,6 +249,7 @@ public class NetworkContext : ReactiveUI.ReactiveObject, IDisposable
 				if (mergeConfiguration(existingLan.Configuration ?? new NetworkAdapterConfiguration(), device.Configuration ?? new NetworkAdapterConfiguration()))
 				{
 					_logger.Info("LAN device updated: {0}", device.Name);
+					isLanUpdated = true;
 
 					// A new wrapper around the merged configuration is stored so the collection
 					// raises a replace notification and bound views redraw.
@@ -270,7 +275,9 @@ public class NetworkContext : ReactiveUI.ReactiveObject, IDisposable
 			{
 				var existingDevice = NetworkDevices[deviceIndex];
 
-				if (mergeConfiguration(existingDevice.Configuration ?? new NetworkAdapterConfiguration(), device.Configuration ?? new NetworkAdapterConfiguration()))
+				// Both lists share the adapter's configuration, which the LAN merge above may already
+				// have updated, so that update counts as a change here too.
+				if (mergeConfiguration(existingDevice.Configuration ?? new NetworkAdapterConfiguration(), device.Configuration ?? new NetworkAdapterConfiguration()) || isLanUpdated)
 				{
 					_logger.Info("Network device updated: {0}", device.Name);
 
@@ -312,7 +319,7 @@ public class NetworkContext : ReactiveUI.ReactiveObject, IDisposable
 
 	public void Dispose()
 	{
-		this._monitorTask.Dispose();
+		this._cancellationTokenSource.Cancel();
 	}
 
 	public async Task UpdateNetworkAsync(Guid id, ENetworkDeviceType type, string name, string physicalAddress, bool useDhcpV4, bool useDhcpV6, List<IPNetworkAddress> addresses, List<IpRoute> routes, List<string> nameservers)

@@ -124,9 +124,9 @@ public class SessionContext : ReactiveObject, IDisposable
 
         try
         {
-            // Registration is chosen purely from IsRegistrationAvailable, which follows the
-            // selected provider, so a provider that allows registration always registers rather
-            // than signs in.
+            // Registration is chosen from the server's answer at this press, so once the provider
+            // has closed its registration (its first account exists) the same press signs in.
+            IsRegistrationAvailable = await _apiClient.IsRegistrationAvailableAsync(provider, _cancellationToken);
             var tokenInfo = IsRegistrationAvailable
                 ? await _apiClient.RegisterUserAsync(
                     new RegistrationRequest

@@ -52,8 +52,9 @@ public class IpAddressTextBox : UserControl
         }
 
         string ipString = ipAddress.ToString();
-        // Skipping an identical string keeps the caret and selection from being reset.
-        if (_textBox.Text == ipString) 
+        // Skipping text that already reads as this address (the same string, or a short form being
+        // typed) keeps that text, caret and selection as they are.
+        if (IPAddress.TryParse(_textBox.Text, out IPAddress? shownAddress) && shownAddress.Equals(ipAddress)) 
             return;
 
         _isUpdatingFromProperty = true;

@@ -1,3 +1,4 @@
+using Avalonia.Threading;
 using ReactiveUI;
 using System.Diagnostics.CodeAnalysis;
 
@@ -143,12 +144,12 @@ public class GeneralViewContext : ReactiveObject
         {
             // Control view needs a ready node and a logged-in session; a null Setup or Session
             // counts as not ready or not logged in.
-            IsControlViewVisible  = Parent.Setup?.NodeStatus == CyriNor.DataObjects.Setup.ENodeStatus.Finished && Parent.Session?.IsLoggedIn == true;
+            await Dispatcher.UIThread.InvokeAsync(() => IsControlViewVisible  = Parent.Setup?.NodeStatus == CyriNor.DataObjects.Setup.ENodeStatus.Finished && Parent.Session?.IsLoggedIn == true);
             // A missing Setup counts as not ready, so a logged-in user sees the installer until
             // setup status is known.
-            IsInstallerViewVisible = Parent.Setup?.NodeStatus != CyriNor.DataObjects.Setup.ENodeStatus.Finished && Parent.Session?.IsLoggedIn == true;
+            await Dispatcher.UIThread.InvokeAsync(() => IsInstallerViewVisible = Parent.Setup?.NodeStatus != CyriNor.DataObjects.Setup.ENodeStatus.Finished && Parent.Session?.IsLoggedIn == true);
 
-            // These flags are set from a background thread every second.
+            // These flags are set on the UI thread every second.
             await Task.Delay(1000, _cancellationToken);
         }
     }
