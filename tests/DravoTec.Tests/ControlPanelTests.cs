@@ -188,6 +188,28 @@ public class ControlPanelTests : IClassFixture<RegisteredGarbeTixServer>, IDispo
     }
 
     [AvaloniaFact]
+    public async Task StorageDropsAGroupAndAVolumeGoneFromTheNode()
+    {
+        var group = await ensureVolumeAsync();
+        await changeStandIns(s =>
+        {
+            s["vgs"]!["gone-group"] = new JsonObject { ["uuid"] = "GoneGr-oupA-BCDE-FGHI-JKLM-NOPQ-RSTUVW", ["pvs"] = new JsonArray() };
+            s["lvs"]!["api-group/gone-volume"] = new JsonObject { ["type"] = "linear", ["stripes"] = 1, ["data_stripes"] = 1, ["raw"] = 0, ["pvs"] = new JsonArray(), ["size"] = 4 << 20 };
+        });
+        var (window, app) = await openAsync();
+        app.General.IsStorageSettingsVisible = true;
+        var storage = find<StorageControl>(window).Single();
+        await until(() => find<Label>(storage).Any(l => Equals(l.Content, "gone-group")) && find<Label>(storage).Any(l => Equals(l.Content, "gone-volume")));
+
+        await changeStandIns(s => { s["vgs"]!.AsObject().Remove("gone-group"); s["lvs"]!.AsObject().Remove("api-group/gone-volume"); });
+        await until(() => !find<Label>(window).Any(l => Equals(l.Content, "gone-group") || Equals(l.Content, "gone-volume")));
+        Assert.DoesNotContain(app.Storage.VolumeGroups.Single(g => g.Id == group.Id).Volumes, v => v.Name == "gone-volume");
+    }
+
+    [AvaloniaFact]
+    public void StorageStopsPollingOnDispose() => new DataSource.AppContext(_server.Url, _cancellation.Token).Storage.Dispose();
+
+    [AvaloniaFact]
     public async Task TapeLibraryLoadsAndUnloads()
     {
         var tape = new ProcessStartInfo("python3", Path.Combine(_server.Stubs, "tape-service.py"));
@@ -271,6 +293,28 @@ public class ControlPanelTests : IClassFixture<RegisteredGarbeTixServer>, IDispo
             await api.CreateVirtualDiskAsync(group.Id, new CreateVolumeRequest { Name = "api-volume", RaidLevel = 0, PercentageAllocation = 50 });
         await until(async () => (await api.ListVirtualDisksAsync(group.Id)).FirstOrDefault());
         return group;
+    }
+
+    /// <summary>
+    /// Changes the stand-in machine under the stand-ins' lock, as one of their commands would.
+    /// </summary>
+    private async Task changeStandIns(Action<JsonNode> change)
+    {
+        while (true)
+        {
+            try
+            {
+                using var standIns = new FileStream(Path.Combine(_server.StubState, "lock"), FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None);
+                var state = standInState();
+                change(state);
+                File.WriteAllText(Path.Combine(_server.StubState, "state.json"), state.ToJsonString());
+                return;
+            }
+            catch (IOException)
+            {
+                await Task.Delay(20);
+            }
+        }
     }
 
     private EldalinUnifiedProtectionClient client() => new(_server.Url);

@@ -10,6 +10,7 @@ public class StorageContext : ReactiveObject, IDisposable
 {
   private static readonly Logger _logger = LogManager.GetCurrentClassLogger();
   private readonly EldalinUnifiedProtectionClient _apiClient;
+  private readonly CancellationTokenSource _cancellationTokenSource;
   private readonly CancellationToken _cancellationToken;
   private readonly Task _monitorTask;
   private bool _hasNotInitializedDisks;
@@ -25,7 +26,8 @@ public class StorageContext : ReactiveObject, IDisposable
     ArgumentNullException.ThrowIfNull(appContext);
     
     _apiClient = apiClient;
-    _cancellationToken = cancellationToken;
+    _cancellationTokenSource = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
+    _cancellationToken = _cancellationTokenSource.Token;
     Parent = appContext;
     _monitorTask = Task.Run(monitor, cancellationToken);
     TapeLibrary = new TapeLibraryContext(apiClient, this, cancellationToken);
@@ -36,7 +38,8 @@ public class StorageContext : ReactiveObject, IDisposable
   
   public void Dispose()
   {
-    _monitorTask.Dispose();
+    _cancellationTokenSource.Cancel();
+    TapeLibrary.Dispose();
   }
   
   public bool HasNotInitializedDisks
@@ -79,15 +82,16 @@ public class StorageContext : ReactiveObject, IDisposable
     // The same disk list feeds both the device list and the grouping form, so the two views agree
     // within one poll.
     await updatePhysicalDisks(disks);
-    await updateUninitializedDisks(disks);
+    await Avalonia.Threading.Dispatcher.UIThread.InvokeAsync(() => updateUninitializedDisks(disks));
     await updateVolumeGroupsAndDisks();
   }
   
   private Task updatePhysicalDisks(List<CyriNor.DataObjects.Storage.StorageDevice> disks)
   {
+    var devices = Avalonia.Threading.Dispatcher.UIThread.Invoke(() => Devices.ToList());
     foreach (var disk in disks)
     {
-      var existingEntry = Devices.FirstOrDefault(d => d.Path.Equals(disk.Path));
+      var existingEntry = devices.FirstOrDefault(d => d.Path.Equals(disk.Path));
       if (existingEntry != null)
       {
         // An existing entry is changed in place, so the bound item stays the same object and only
@@ -116,9 +120,9 @@ public class StorageContext : ReactiveObject, IDisposable
 
   private void removeNonExistentDevices(List<CyriNor.DataObjects.Storage.StorageDevice> disks)
   {
-    // A snapshot of the paths is taken, so removals do not change the sequence while it is being
-    // enumerated.
-    foreach (var deviceId in Devices.Select(d => d.Path).ToList())
+    // A snapshot of the paths is taken on the UI thread, so removals do not change the sequence while
+    // it is being enumerated.
+    foreach (var deviceId in Avalonia.Threading.Dispatcher.UIThread.Invoke(() => Devices.Select(d => d.Path).ToList()))
     {
       if (disks.Any(d => d.Path.Equals(deviceId)))
         continue;
@@ -184,7 +188,7 @@ public class StorageContext : ReactiveObject, IDisposable
   
   private Task<VolumeGroupModel> updateVolumeGroup(CyriNor.DataObjects.Storage.VolumeGroup volumeGroup)
   {
-    var model = VolumeGroups.FirstOrDefault(vg => vg.Id.Equals(volumeGroup.Id));
+    var model = Avalonia.Threading.Dispatcher.UIThread.Invoke(() => VolumeGroups.FirstOrDefault(vg => vg.Id.Equals(volumeGroup.Id)));
     if (model is not null)
       model.Update(volumeGroup);
     else
@@ -209,13 +213,13 @@ public class StorageContext : ReactiveObject, IDisposable
     {
       // Volumes holds volumes across all groups, while model.Volumes holds only this group's. Both
       // are checked by path.
-      if (!Volumes.Any(v => v.Path.Equals(volume.Path)))
+      if (!await Avalonia.Threading.Dispatcher.UIThread.InvokeAsync(() => Volumes.Any(v => v.Path.Equals(volume.Path))))
       {
         Avalonia.Threading.Dispatcher.UIThread.Post(() => Volumes.Add(volume));
         _logger.Info("Virtual disk added: {0}", volume.Path);
       }
       
-      var entry = model.Volumes.FirstOrDefault(v => v.Path.Equals(volume.Path));
+      var entry = await Avalonia.Threading.Dispatcher.UIThread.InvokeAsync(() => model.Volumes.FirstOrDefault(v => v.Path.Equals(volume.Path)));
       if (entry is null)
       {
         Avalonia.Threading.Dispatcher.UIThread.Post(() => model!.Volumes.Add(volume));
@@ -224,6 +228,7 @@ public class StorageContext : ReactiveObject, IDisposable
       else
         updateVolumeInformation(entry, volume);
     }
+    Avalonia.Threading.Dispatcher.UIThread.Post(() => model.Volumes.Where(v => !volumes.Any(n => n.Path.Equals(v.Path))).ToList().ForEach(v => model.Volumes.Remove(v)));
     
     // Paths are recorded even for volumes that already existed, so the removal pass keeps them.
     paths.AddRange(volumes.Select(v => v.Path));
@@ -278,13 +283,12 @@ public class StorageContext : ReactiveObject, IDisposable
   private void removeNonExistentVolumeGroups(List<CyriNor.DataObjects.Storage.VolumeGroup> volumeGroups)
   {
     var volumeGroupIds = volumeGroups.Select(vg => vg.Id).ToList();
-    // Removals here run directly on the polling thread, while the adds above are posted to the UI
-    // thread.
-    VolumeGroups.Where(vg => !volumeGroupIds.Contains(vg.Id)).ToList().ForEach(vg => VolumeGroups.Remove(vg));
+    // Removals are posted to the UI thread like the adds above, so they run after them.
+    Avalonia.Threading.Dispatcher.UIThread.Post(() => VolumeGroups.Where(vg => !volumeGroupIds.Contains(vg.Id)).ToList().ForEach(vg => VolumeGroups.Remove(vg)));
   }
   
   private void removeNonExistentVolumes(List<string> paths)
   {
-    Volumes.Where(v => !paths.Contains(v.Path)).ToList().ForEach(v => Volumes.Remove(v));
+    Avalonia.Threading.Dispatcher.UIThread.Post(() => Volumes.Where(v => !paths.Contains(v.Path)).ToList().ForEach(v => Volumes.Remove(v)));
   }
 }

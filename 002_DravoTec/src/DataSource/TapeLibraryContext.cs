@@ -9,6 +9,7 @@ public class TapeLibraryContext : ReactiveObject, IDisposable
 {
   private static readonly Logger _logger = LogManager.GetCurrentClassLogger();
   private readonly EldalinUnifiedProtectionClient _apiClient;
+  private readonly CancellationTokenSource _cancellationTokenSource;
   private readonly CancellationToken _cancellationToken;
   private readonly Task _monitorTask;
   private ETapeFilesystemState _tapeLibraryState;
@@ -22,7 +23,8 @@ public class TapeLibraryContext : ReactiveObject, IDisposable
     ArgumentNullException.ThrowIfNull(storageContext);
     
     _apiClient = apiClient;
-    _cancellationToken = cancellationToken;
+    _cancellationTokenSource = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
+    _cancellationToken = _cancellationTokenSource.Token;
     Parent = storageContext;
     _monitorTask = Task.Run(monitor, cancellationToken);
   }
@@ -102,7 +104,7 @@ public class TapeLibraryContext : ReactiveObject, IDisposable
 
   public void Dispose()
   {
-    _monitorTask.Dispose();
+    _cancellationTokenSource.Cancel();
   }
   
   private async Task updateTapeLibraryState()
@@ -111,7 +113,7 @@ public class TapeLibraryContext : ReactiveObject, IDisposable
     // Skips reassignment when the state is unchanged, so the status text and flags are not
     // recomputed.
     if (state != Status)
-      Status = state;
+      await Avalonia.Threading.Dispatcher.UIThread.InvokeAsync(() => Status = state);
   }
 
   public bool IsReadyToLoad

@@ -38,6 +38,9 @@ public class StorageInstallerModel : ReactiveObject
 				foreach (StorageDeviceModel item in e.OldItems)
 					item.PropertyChanged -= Device_PropertyChanged;
 
+			// A selected disk that goes away changes the selection, so RaidOptions is rebuilt too.
+			if (e.OldItems?.Cast<StorageDeviceModel>().Any(d => d.IsSelected) == true)
+				Device_PropertyChanged(this, new(nameof(StorageDeviceModel.IsSelected)));
 			this.RaisePropertyChanged(nameof(NumberOfDisks));
 		};
 	}
