@@ -131,12 +131,6 @@ public class ControlPanelTests : IClassFixture<RegisteredGarbeTixServer>, IDispo
     }
 
     [AvaloniaFact]
-    public void NetworkContextDisposesWhileItsMonitorRuns()
-    {
-        new DataSource.AppContext(_server.Url, _cancellation.Token).Network.Dispose();
-    }
-
-    [AvaloniaFact]
     public async Task VolumeGroupFormRefusesABadNameAndCreatesAGroupFromAStandInDisk()
     {
         var (window, app) = await openAsync();
@@ -207,7 +201,12 @@ public class ControlPanelTests : IClassFixture<RegisteredGarbeTixServer>, IDispo
     }
 
     [AvaloniaFact]
-    public void StorageStopsPollingOnDispose() => new DataSource.AppContext(_server.Url, _cancellation.Token).Storage.Dispose();
+    public void NetworkAndStorageStopPollingOnDispose()
+    {
+        var app = new DataSource.AppContext(_server.Url, _cancellation.Token);
+        app.Network.Dispose();
+        app.Storage.Dispose();
+    }
 
     [AvaloniaFact]
     public async Task TapeLibraryLoadsAndUnloads()
