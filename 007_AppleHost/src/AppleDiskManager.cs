@@ -133,7 +133,8 @@ public class AppleDiskManager : IDiskManager, IDisposable
                 Capacity = container.CapacityCeiling,
                 PhysicalDisks = physicalDisks
                     .Where(p => container.PhysicalStores.Any(
-                        s => p.Path.EndsWith(s.DeviceIdentifier, StringComparison.OrdinalIgnoreCase)))
+                        s => p.Path.EndsWith(s.DeviceIdentifier, StringComparison.OrdinalIgnoreCase) ||
+                             s.DeviceIdentifier.StartsWith(Path.GetFileName(p.Path) + "s", StringComparison.OrdinalIgnoreCase)))
                     .ToList()
             };
 

@@ -24,9 +24,8 @@ public class AppleNetworkManager : INetworkManager
 
     public Task<IEnumerable<NetworkDevice>> GetNetworkDevicesAsync(CancellationToken cancellationToken = default)
     {
-        // The returned sequence is a lazy view over the shared list, so callers enumerating it
-        // later do so outside this lock.
-        lock (_devices) return Task.FromResult(_devices.AsEnumerable());
+        // A copy is returned, so callers enumerating it later do not race the shared list.
+        lock (_devices) return Task.FromResult<IEnumerable<NetworkDevice>>(_devices.ToList());
     }
 
     public Task<NetworkDevice> GetNetworkDeviceAsync(Guid id, CancellationToken cancellationToken = default)

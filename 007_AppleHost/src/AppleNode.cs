@@ -71,9 +71,9 @@ public class AppleNode : IClusterNode
             {
                 // All three names are set in turn; a failure partway leaves the earlier ones
                 // changed and the cache untouched.
-                ExecuteAsync("scutil --set HostName " + escapeShellArg(value)).GetAwaiter().GetResult();
-                ExecuteAsync("scutil --set LocalHostName " + escapeShellArg(value)).GetAwaiter().GetResult();
-                ExecuteAsync("scutil --set ComputerName " + escapeShellArg(value)).GetAwaiter().GetResult();
+                ExecuteAsync("scutil --set HostName " + escapeShellArg(value), checkExitCode: true).GetAwaiter().GetResult();
+                ExecuteAsync("scutil --set LocalHostName " + escapeShellArg(value), checkExitCode: true).GetAwaiter().GetResult();
+                ExecuteAsync("scutil --set ComputerName " + escapeShellArg(value), checkExitCode: true).GetAwaiter().GetResult();
                 _name = value;
             }
             catch
@@ -167,7 +167,7 @@ public class AppleNode : IClusterNode
         _monitor = Task.Run(monitor, cancellationToken);
     }
 
-    internal async Task<string> ExecuteAsync(string command, string? parameters = null)
+    internal async Task<string> ExecuteAsync(string command, string? parameters = null, bool checkExitCode = false)
     {
         var process = new Process
         {
@@ -187,10 +187,14 @@ public class AppleNode : IClusterNode
         process.Start();
 
         // Standard output is read fully before waiting for exit so a full pipe cannot block the
-        // child; stderr is not captured and the exit code is ignored.
+        // child; stderr is not captured and the exit code is ignored unless checkExitCode is set.
         var output = await process.StandardOutput.ReadToEndAsync();
         await process.WaitForExitAsync();
+        var exitCode = process.ExitCode;
         process.Close();
+
+        if (checkExitCode && exitCode != 0)
+            throw new HostException($"Command '{command} {parameters}' failed with exit code {exitCode}");
 
         return output;
     }
@@ -218,7 +222,8 @@ public class AppleNode : IClusterNode
         // Paths are cached per name for the node's lifetime.
         if (_binariesPaths.TryGetValue(name, out var path)) return path;
 
-        var result = await ExecuteAsync("which", name);
+        // zsh's which prints its not-found message to stdout, so only the exit code tells it apart.
+        var result = await ExecuteAsync("which", name, checkExitCode: true);
         if (string.IsNullOrEmpty(result))
             throw new HostException("Unable to find binary " + name);
 

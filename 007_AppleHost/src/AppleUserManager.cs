@@ -18,7 +18,7 @@ public class AppleUserManager : IUserManager
     {
         try
         {
-            var output = await _node.ExecuteAsync("which dscl");
+            var output = await _node.ExecuteAsync("which dscl", checkExitCode: true);
             return !string.IsNullOrWhiteSpace(output);
         }
         catch
