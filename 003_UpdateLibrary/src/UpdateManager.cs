@@ -102,6 +102,8 @@ public static class UpdateManager
             info.Path = tempPath;
         }
 
+        cancellationToken.ThrowIfCancellationRequested();
+
         return (result, packageId);
     }
 

@@ -46,14 +46,24 @@ namespace ObsaNor
 				Console.WriteLine("Found bucket: " + bucket.BucketName);
 
 				var bucketLifecyclePolicyResponse = await s3Client.GetLifecycleConfigurationAsync(bucket.BucketName);
-				// Only the first lifecycle rule is read. With no rules, retention is 0 days.
-				var lifecycleRetentionDays = bucketLifecyclePolicyResponse.Configuration.Rules.FirstOrDefault()?.NoncurrentVersionExpiration.NoncurrentDays ?? 0;
+				// Only the first lifecycle rule is read. With no rules, or no noncurrent-version
+				// expiration in it, retention is 0 days.
+				var lifecycleRetentionDays = bucketLifecyclePolicyResponse.Configuration.Rules.FirstOrDefault()?.NoncurrentVersionExpiration?.NoncurrentDays ?? 0;
 				Console.WriteLine("Lifecycle policy retention days: " + lifecycleRetentionDays);
 
-				var objectLockConfigResponse = await s3Client.GetObjectLockConfigurationAsync(new GetObjectLockConfigurationRequest { BucketName = bucket.BucketName });
+				GetObjectLockConfigurationResponse? objectLockConfigResponse = null;
+				try
+				{
+					objectLockConfigResponse = await s3Client.GetObjectLockConfigurationAsync(new GetObjectLockConfigurationRequest { BucketName = bucket.BucketName });
+				}
+				catch (AmazonS3Exception exception) when (exception.ErrorCode == "ObjectLockConfigurationNotFoundError")
+				{
+					// A bucket without object lock has no lock retention.
+				}
 				// With 30 retention days, run at noon on day 31, the limit is noon on day 1.
 				var lifecycleLimit = DateTime.UtcNow.AddDays(-lifecycleRetentionDays);
-				var buckerLockRetentionDays = objectLockConfigResponse.ObjectLockConfiguration.Rule.DefaultRetention.Days;
+				// With no default retention rule, retention is 0 days.
+				var buckerLockRetentionDays = objectLockConfigResponse?.ObjectLockConfiguration?.Rule?.DefaultRetention?.Days ?? 0;
 				Console.WriteLine("Compliance retention days: " + buckerLockRetentionDays);
 				var complianceLimit = DateTime.UtcNow.AddDays(-buckerLockRetentionDays);
 

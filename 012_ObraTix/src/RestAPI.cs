@@ -56,8 +56,8 @@ public class RestAPI : IDisposable
         request.Headers.Authorization = AuthenticationHeaderValue.Parse("Bearer " + accessToken);
 
         using var response = await _client.SendAsync(request, cancellationToken);
-        // The status code is not checked here, so an error response body is deserialized as
-        // account info.
+        // An error status fails like a failed call, before its body could pass as account info.
+        response.EnsureSuccessStatusCode();
         await using var stream = await response.Content.ReadAsStreamAsync(cancellationToken);
         var accountInfo = await JsonSerializer.DeserializeAsync<AccountInfo>(stream, cancellationToken: cancellationToken);
 

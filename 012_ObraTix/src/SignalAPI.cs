@@ -302,7 +302,10 @@ public class SignalAPI : IAsyncDisposable
 
         await _client.StartAsync(cancellationToken);
         // "ReceiveResponse" carries a reply inline. "ReceiveData" announces a reply that must be
-        // fetched as a stream.
+        // fetched as a stream. The handlers of an earlier connect are removed first, so each reply
+        // is handled once.
+        _client.Remove("ReceiveResponse");
+        _client.Remove("ReceiveData");
         _client.On<object>("ReceiveResponse", data => handleResponse(data));
         _client.On<int, object>("ReceiveData", handleStreamResponse);
     }
@@ -346,17 +349,17 @@ public class SignalAPI : IAsyncDisposable
 
         _logger.Info($"Executing function {functionName}");
 
-        await _client.SendAsync("ReceiveRequest", new
-        {
-            exchangeId = exchangeId,
-            functionArguments = functionArguments,
-            functionName = functionName
-        }, cancellationToken);
-
         string? serialized = null;
 
         try
         {
+            await _client.SendAsync("ReceiveRequest", new
+            {
+                exchangeId = exchangeId,
+                functionArguments = functionArguments,
+                functionName = functionName
+            }, cancellationToken);
+
             // Waits at most 180 seconds for the reply. A timeout is caught below, so the caller
             // gets null (default) rather than an exception. Cancellation is not caught and
             // propagates to the caller.
@@ -366,10 +369,12 @@ public class SignalAPI : IAsyncDisposable
             _logger.Warn($"Timeout waiting for response to {functionName} (exchangeId={exchangeId})");
             // Response did not arrive
         }
-
-        // remove the registration of the outgoing call
-        lock (_exchanges)
-            _exchanges.Remove(exchangeId);
+        finally
+        {
+            // remove the registration of the outgoing call, also when sending or waiting threw
+            lock (_exchanges)
+                _exchanges.Remove(exchangeId);
+        }
 
         // A missing reply yields default(T), which is null for the response types used here.
         // Callers therefore treat null as "no answer" and fall back with "?? false", "?? []" or a
@@ -621,7 +626,7 @@ public class SignalAPI : IAsyncDisposable
             Response<UIPagedResult<UIAddPasswordArguments>>? response;
 
             response = await emit<Response<UIPagedResult<UIAddPasswordArguments>>>(
-                "GetDevicesWithoutLicencesFunction",
+                "GetManyPasswordsFunction",
                 new
                 {
                     page = currentPage + 1,

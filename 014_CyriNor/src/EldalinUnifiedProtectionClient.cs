@@ -87,8 +87,9 @@ namespace CyriNor
         /// </returns>
         public async Task<bool> PowerOffAsync(CancellationToken cancellationToken = default)
         {
-            // A transport error, a timeout or an unparseable body makes sendAsync return null.
-            // That surfaces here as the generic exception, not the original error.
+            // A transport error or a timeout throws from sendAsync with the original error as its
+            // cause. An unparseable body makes sendAsync return null, which surfaces here as the
+            // generic exception.
             GenericResponse<Object> response = await this.sendAsync<Object>(
                 HttpMethod.Get, @"/api/v1/cluster/poweroff",
                     cancellationToken: cancellationToken).ConfigureAwait(false);
@@ -236,7 +237,8 @@ namespace CyriNor
                     cancellationToken).ConfigureAwait(false);
 
             // The two exceptions are distinct. "broken response" means the node reported success
-            // but sent no token. The other means the call itself failed or was rejected.
+            // but sent no token. The other means the node rejected the call or its answer did not
+            // parse; a call that could not be made throws from sendAsync instead.
             return (response != null && response.IsSuccess) ? response.Result ??
                 throw new Exception("Failed to authenticate user (broken response)") :
                     throw new Exception("Failed to authenticate user");
@@ -921,8 +923,7 @@ namespace CyriNor
             }
 
             // The wait is outside the try. Cancellation while queued throws
-            // OperationCanceledException to the caller, while cancellation after this point is
-            // swallowed by the catch below.
+            // OperationCanceledException to the caller, as does cancellation after this point.
             await this._httpClientSemaphore.WaitAsync(cancellationToken).ConfigureAwait(false);
 
             // Everything from here on is guarded, so the semaphore is always released once
@@ -947,11 +948,11 @@ namespace CyriNor
                     // and their IsSuccess decides the outcome for callers.
                     result = JsonSerializer.Deserialize<GenericResponse<T>>(responseContent);
                 }
-                catch
+                catch (Exception ex)
                 {
-                    // The exception is dropped and only the raw body is logged. Callers then see
-                    // null and throw their generic error.
-                    _logger.Error("Failed to deserialize response from {0}: {1}", request.RequestUri,
+                    // The exception is logged with the raw body. Callers then see null and throw
+                    // their generic error.
+                    _logger.Error(ex, "Failed to deserialize response from {0}: {1}", request.RequestUri,
                         responseContent);
                 }
 
@@ -968,15 +969,18 @@ namespace CyriNor
                 // This may be null when parsing failed. Every caller treats null as failure.
                 return result;
             }
+            catch (OperationCanceledException) when (cancellationToken.IsCancellationRequested)
+            {
+                // The caller's own cancellation reaches the caller as cancellation.
+                throw;
+            }
             catch (Exception ex)
             {
-                // This catches transport errors, the 10-second timeout and cancellation during the
-                // send alike. All of them become null, so callers cannot tell them apart.
+                // This catches transport errors and the 10-second timeout. Both are thrown on with
+                // the original exception as the cause; a timeout is not passed on as cancellation.
                 _logger.Error("Unable to submit request to {0} {1}", request.RequestUri, ex.Message);
 
-                // Returning null instead of rethrowing means the caller's exception replaces the
-                // original one, and only the message is kept in the log.
-                return null;
+                throw new HttpRequestException($"Unable to submit request to {request.RequestUri}", ex);
             }
             finally
             {

@@ -1,4 +1,6 @@
+using System.Net;
 using System.Net.Http.Json;
+using System.Net.Sockets;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Headless;
@@ -7,6 +9,7 @@ using Avalonia.Interactivity;
 using Avalonia.Threading;
 using Avalonia.LogicalTree;
 using Avalonia.VisualTree;
+using CyriNor;
 using DravoTec.Controls.ControlPanel;
 using DravoTec.Controls.Installer;
 using DravoTec.Controls.System;
@@ -81,6 +84,20 @@ public class WindowOpensTests : WindowTest
         Assert.True(find<AuthorizationView>(window).IsVisible);
         Assert.False(find<InstallerView>(window).IsVisible);
         Assert.False(find<ControlView>(window).IsVisible);
+    }
+
+    [Fact]
+    public async Task ApiCall_ToAnUnreachableOrSilentNode_KeepsTheCauseAndTheCancellation()
+    {
+        using var unreachable = new EldalinUnifiedProtectionClient("http://127.0.0.1:9");
+        var failure = await Assert.ThrowsAsync<HttpRequestException>(() => unreachable.GetNodeStatusAsync());
+        Assert.IsType<HttpRequestException>(failure.InnerException);
+
+        // A node that takes the connection but does not answer before the caller cancels.
+        using var node = new TcpListener(IPAddress.Loopback, 0);
+        node.Start();
+        using var silent = new EldalinUnifiedProtectionClient($"http://127.0.0.1:{((IPEndPoint)node.LocalEndpoint).Port}");
+        await Assert.ThrowsAnyAsync<OperationCanceledException>(() => silent.GetNodeStatusAsync(new CancellationTokenSource(500).Token));
     }
 }
 

@@ -102,4 +102,24 @@ public class S3ToolsTests
         Assert.Contains("Multipart uploads (1) aborted", output);
         Assert.Empty((await _s3.ListMultipartUploadsAsync("locked")).MultipartUploads);
     }
+
+    [Fact]
+    public async Task ObsaNorCleansUpAPlainBucketWithoutObjectLockOrNoncurrentExpiration()
+    {
+        await _s3.PutBucketAsync("plain");
+        await _s3.PutLifecycleConfigurationAsync(new PutLifecycleConfigurationRequest
+        {
+            BucketName = "plain",
+            Configuration = new LifecycleConfiguration
+            {
+                Rules = [new LifecycleRule { Id = "current", Status = LifecycleRuleStatus.Enabled, Expiration = new LifecycleRuleExpiration { Days = 30 }, Filter = new LifecycleFilter() }]
+            }
+        });
+
+        var output = runTool("ObsaNor.dll");
+
+        Assert.Contains("Lifecycle policy retention days: 0", output);
+        Assert.Contains("Compliance retention days: 0", output);
+        Assert.Contains("Multipart uploads (0) aborted", output);
+    }
 }
