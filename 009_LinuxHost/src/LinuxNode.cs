@@ -206,7 +206,7 @@ public class LinuxNode : IClusterNode
 
         var compressedStream = new MemoryStream(compressedBytes);
         var decompressedStreamPath = Path.GetTempFileName();
-        var decompressedStream = new FileStream(decompressedStreamPath, FileMode.Create, FileAccess.ReadWrite);
+        var decompressedStream = new FileStream(decompressedStreamPath, FileMode.Create, FileAccess.ReadWrite, FileShare.Read, 4096, FileOptions.DeleteOnClose);
         var zipStream = new GZipStream(compressedStream, CompressionMode.Decompress);
         
         try
@@ -215,6 +215,11 @@ public class LinuxNode : IClusterNode
             decompressedStream.Position = 0;
             
             return decompressedStream;
+        }
+        catch
+        {
+            await decompressedStream.DisposeAsync();
+            throw;
         }
         finally
         {
@@ -269,7 +274,7 @@ public class LinuxNode : IClusterNode
     {
         var commandLine = $"-c \"{command} {parameters}\"";
         
-        var process = new Process
+        using var process = new Process
         {
             StartInfo = new ProcessStartInfo
             {
@@ -373,6 +378,8 @@ public class LinuxNode : IClusterNode
             );
 
             await File.WriteAllTextAsync(caCertificatePath, certificateAuthority.CertificatePem, _cancellationToken);
+            File.Create(caKeyPath).Dispose();
+            File.SetUnixFileMode(caKeyPath, UnixFileMode.UserRead | UnixFileMode.UserWrite);
             await File.WriteAllTextAsync(caKeyPath, certificateAuthority.PrivateKeyPem, _cancellationToken);
         }
 
@@ -500,8 +507,9 @@ public class LinuxNode : IClusterNode
                 ? ENodeConfigurationStatus.NetworkConfigured
                 : ENodeConfigurationStatus.WorkingModeSelected;
         }
-        catch
+        catch (Exception exception)
         {
+            _logger.Error(exception, "Unable to evaluate node configuration status");
             return ENodeConfigurationStatus.Unknown;
         }
     }

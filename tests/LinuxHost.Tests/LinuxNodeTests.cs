@@ -10,6 +10,8 @@ using HostDefinition.Networking;
 using HostDefinition.Services;
 using HostDefinition.Storage;
 using LinuxHost;
+using LinuxHost.Extensions;
+using LinuxHost.NetplanConfiguration;
 using Xunit;
 
 namespace LinuxHost.Tests;
@@ -127,6 +129,26 @@ public class LinuxNodeTests : IClassFixture<LinuxNodeFixture>
     }
 
     [Fact]
+    public void EthernetYamlKeepsStaticIpv6Addresses()
+    {
+        NetworkAddress.TryParse("2001:db8::10/64", out var address);
+        var device = new NetworkDevice { Name = "eth1", Type = EDeviceType.Ethernet, Configuration = new NetworkConfiguration { Addresses = [address] } };
+        Assert.Contains("2001:db8::10/64", device.ToYaml());
+    }
+
+    [Fact]
+    public void NetplanFilesAreReadPastABrokenFileAndABondWithoutMode()
+    {
+        var directory = Directory.CreateTempSubdirectory().FullName;
+        File.WriteAllText(Path.Combine(directory, "a.yaml"), "network: [");
+        File.WriteAllText(Path.Combine(directory, "b.yaml"), "network:\n  bonds:\n    bond0:\n      interfaces: [eth1, eth2]\n  ethernets:\n    eth3:\n      dhcp4: true\n");
+
+        var devices = new ConfigurationReader(directory).GetConfiguredDevices().ToList();
+        Assert.Equal(EBondingMode.RoundRobin, devices.Single(d => d.Name == "bond0").Bonding!.Mode);
+        Assert.Contains(devices, d => d.Name == "eth3");
+    }
+
+    [Fact]
     public async Task ServiceRunsItsContainerUnderSystemd()
     {
         var manager = _node.ServiceManager;
@@ -215,6 +237,18 @@ public class LinuxNodeTests : IClassFixture<LinuxNodeFixture>
         verify.ChainPolicy.CustomTrustStore.Add(ca);
         verify.ChainPolicy.RevocationMode = X509RevocationMode.NoCheck;
         Assert.True(verify.Build(server));
+    }
+
+    [Fact]
+    public void AuthorityKeyIsCreatedReadableByItsOwnerOnly()
+    {
+        File.Delete("/srv/eldalin/.certificates/ca.key");
+        File.Delete("/srv/eldalin/.certificates/licensing-service.pfx");
+
+        using var cancellation = new CancellationTokenSource();
+        _ = new LinuxNode(cancellation.Token);
+        cancellation.Cancel();
+        Assert.Equal(UnixFileMode.UserRead | UnixFileMode.UserWrite, File.GetUnixFileMode("/srv/eldalin/.certificates/ca.key"));
     }
 
     private async Task<VirtualDisk> createStorageAsync(ERaidLevel raidLevel)

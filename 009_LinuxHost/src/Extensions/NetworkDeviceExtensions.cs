@@ -25,7 +25,7 @@
                   {
                      UseDhcpVersion4 = device.Configuration?.UseDynamicalIpV4 ?? false,
                      UseDhcpVersion6 = device.Configuration?.UseDynamicalIpV6 ?? false,
-                     Addresses = device.Configuration?.Addresses?.Where(ip => ip.Address.AddressFamily == AddressFamily.InterNetwork).Select(a => $"{a.Address}/{a.Netmask}").ToList() ?? new List<string>(),
+                     Addresses = device.Configuration?.Addresses?.Where(ip => !ip.Address.IsIPv6LinkLocal).Select(a => $"{a.Address}/{a.Netmask}").ToList() ?? new List<string>(),
                      Routes = device.Configuration?.Routes?.Select(r => new RouteNode
                      {
                          Gateway = r.Gateway.ToString(),

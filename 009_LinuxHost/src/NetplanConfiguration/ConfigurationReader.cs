@@ -75,7 +75,7 @@ namespace LinuxHost.NetplanConfiguration
                             .Addresses.Add(new NetworkAddress()
                             {
                                 Address = address.Address,
-                                Netmask = address.IPv4Mask.ToNetmask()
+                                Netmask = address.PrefixLength
                             });
                     }
 
@@ -105,12 +105,12 @@ namespace LinuxHost.NetplanConfiguration
         {
             List<NetworkDevice> devices = new List<NetworkDevice>();
             // Each YAML file is read and deserialized in parallel. A file that fails to
-            // deserialize throws out of Parallel.ForEach, since only the conversion below is
-            // inside the try.
-            Parallel.ForEach(_directory.GetFiles("*.yaml").Select(x => _deserializer.Deserialize<TopLevel>(File.ReadAllText(x.FullName))), (deserialized) =>
+            // deserialize is logged and skipped, like one that fails to convert.
+            Parallel.ForEach(_directory.GetFiles("*.yaml"), (file) =>
             {
                 try
                 {
+                    var deserialized = _deserializer.Deserialize<TopLevel>(File.ReadAllText(file.FullName));
                     // A file with no ethernets or bonds section contributes nothing rather than
                     // failing.
                     foreach (var (name, adapter) in deserialized.Network.EthernetNetworks ?? new Dictionary<string, NetworkNodeBase>())
@@ -205,7 +205,7 @@ namespace LinuxHost.NetplanConfiguration
                 Mode = bonded.Parameters?.Mode switch
                 {
                     "active-backup" => EBondingMode.ActiveBackup,
-                    "balance-rr" => EBondingMode.RoundRobin,
+                    "balance-rr" or "" or null => EBondingMode.RoundRobin,
                     "balance-xor" => EBondingMode.BalanceXor,
                     "broadcast" => EBondingMode.Broadcast,
                     "802.3ad" => EBondingMode.DynamicLinkAggregation,
