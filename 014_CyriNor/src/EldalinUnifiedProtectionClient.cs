@@ -91,7 +91,7 @@ namespace CyriNor
             // cause. An unparseable body makes sendAsync return null, which surfaces here as the
             // generic exception.
             GenericResponse<Object> response = await this.sendAsync<Object>(
-                HttpMethod.Get, @"/api/v1/cluster/poweroff",
+                HttpMethod.Post, @"/api/v1/cluster/poweroff",
                     cancellationToken: cancellationToken).ConfigureAwait(false);
 
             // In the true branch IsSuccess is always true, so this method never returns false. A
@@ -112,10 +112,10 @@ namespace CyriNor
         /// </returns>
         public async Task<bool> RebootAsync(CancellationToken cancellationToken = default)
         {
-            // Like PowerOffAsync, this uses GET for a state-changing action. The HTTP method must
+            // Like PowerOffAsync, this uses POST for a state-changing action. The HTTP method must
             // match what the node's endpoint expects.
             GenericResponse<Object> response = await this.sendAsync<Object>(
-                HttpMethod.Get, @"/api/v1/cluster/reboot",
+                HttpMethod.Post, @"/api/v1/cluster/reboot",
                     cancellationToken: cancellationToken).ConfigureAwait(false);
 
             // This returns true or throws, never false.

@@ -12,6 +12,7 @@ using CyriNor.DataObjects.System;
 using CyriNor.DataObjects.Tape;
 using CyriNor.DataObjects.Task;
 using CyriNor.Helpers;
+using GarbeTix.TaskManager;
 using HostDefinition.Services;
 using JsonWebTokens;
 using Microsoft.Extensions.DependencyInjection;
@@ -161,6 +162,12 @@ public class GarbeTixTests
     }
 
     [Fact]
+    public async Task Network_UnknownDeviceIs404()
+    {
+        Assert.Equal(HttpStatusCode.NotFound, (await _client.GetAsync(Api + $"network/device/{Guid.NewGuid()}")).StatusCode);
+    }
+
+    [Fact]
     public async Task Storage_CreatesVolumeGroupAndVolume()
     {
         Assert.Contains((await getAsync<StorageDevice[]>("storage/devices")).Result, d => d.Path == "/dev/sdd" && !d.IsInitialized);
@@ -190,6 +197,18 @@ public class GarbeTixTests
     }
 
     [Fact]
+    public async Task Tasks_ListingIsNotBrokenByATaskStartedMeanwhile()
+    {
+        var manager = TaskMan.Create(_fixture.Node);
+        await manager.StartTaskAsync(new IdleTask());
+        using var listed = (await manager.GetTasksAsync()).GetEnumerator();
+        Assert.True(listed.MoveNext());
+
+        await manager.StartTaskAsync(new IdleTask());
+        listed.MoveNext();
+    }
+
+    [Fact]
     public async Task Tape_LoadsAndUnloadsThroughTheTapeService()
     {
         Assert.Equal(ETapeFilesystemState.Loading, (await postAsync<ETapeFilesystemState>("tape/load", new { })).Response.Result);
@@ -202,8 +221,8 @@ public class GarbeTixTests
     [Fact]
     public async Task Cluster_RebootsAndPowersOffThroughTheNode()
     {
-        Assert.True((await getAsync<object>("cluster/reboot")).IsSuccess);
-        Assert.True((await getAsync<object>("cluster/poweroff")).IsSuccess);
+        Assert.True((await postAsync<object>("cluster/reboot", new { })).Response.IsSuccess);
+        Assert.True((await postAsync<object>("cluster/poweroff", new { })).Response.IsSuccess);
 
         var power = _fixture.StandInState["power"]!.AsArray().Select(p => p!.GetValue<string>()).ToArray();
         Assert.Equal(new[] { "reboot", "poweroff" }, power[^2..]);
@@ -224,15 +243,24 @@ public class GarbeTixTests
             var listed = await _client.GetStringAsync(Api + "service");
             Assert.Contains(service.Id.ToString(), listed);
 
-            Assert.True((await getAsync<object>($"service/{service.Id}/start")).IsSuccess);
+            // A plain GET, as a link or a prefetch sends it, starts nothing.
+            Assert.Equal(HttpStatusCode.MethodNotAllowed, (await _client.GetAsync(Api + $"service/{service.Id}/start")).StatusCode);
+            Assert.Null(_fixture.StandInState["containers"]?["test-echo"]);
+
+            Assert.True((await postAsync<object>($"service/{service.Id}/start", new { })).Response.IsSuccess);
             Assert.Equal("running", _fixture.StandInState["containers"]!["test-echo"]!["state"]!.GetValue<string>());
-            Assert.True((await getAsync<object>($"service/{service.Id}/stop")).IsSuccess);
+            Assert.True((await postAsync<object>($"service/{service.Id}/stop", new { })).Response.IsSuccess);
             Assert.Null(_fixture.StandInState["containers"]!["test-echo"]);
         }
         finally
         {
             await _fixture.Node.ServiceManager.DeleteServiceAsync(service.Id);
         }
+    }
+
+    private sealed class IdleTask : BackgroundTask
+    {
+        protected override Task runAsync() => Task.CompletedTask;
     }
 
     private async Task<GenericResponse<T>> getAsync<T>(string path)

@@ -9,14 +9,14 @@ namespace GarbeTix.Controllers;
 [Route("api/v1/cluster")]
 public class ClusterController : ControllerBase
 {
-    [HttpGet("reboot")]
+    [HttpPost("reboot")]
     public async Task<ActionResult<GenericResponse<object>>> Reboot(IClusterNode node)
     {
         await node.RebootAsync();
         return Ok(new GenericResponse<object>(new { }));
     }
 
-    [HttpGet("poweroff")]
+    [HttpPost("poweroff")]
     public async Task<ActionResult<GenericResponse<object>>> PowerOff(IClusterNode node)
     {
         await node.PowerOffAsync();

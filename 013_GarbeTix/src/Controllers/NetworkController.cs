@@ -90,7 +90,16 @@ public class NetworkController : ControllerBase
     public async Task<ActionResult<GenericResponse<NetworkAdapter>>> GetNetworkDevice(IClusterNode node, Guid id)
     {
         var device = await node.NetworkManager.GetNetworkDeviceAsync(id);
-        return new GenericResponse<NetworkAdapter>(device?.ToNetworkAdapter());
+
+        if (device == null)
+        {
+            return NotFound(new GenericResponse { 
+                Error = "Device not found", 
+                IsSuccess = false 
+            });
+        }
+
+        return new GenericResponse<NetworkAdapter>(device.ToNetworkAdapter());
     }
 
     [HttpPut("device/{id:guid}")]

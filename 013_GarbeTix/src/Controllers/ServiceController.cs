@@ -24,14 +24,14 @@ public class ServiceController : ControllerBase
         }
     }
     
-    [HttpGet("{id:guid}/start")]
+    [HttpPost("{id:guid}/start")]
     public async Task<ActionResult<GenericResponse>> StartService(IClusterNode node, Guid id)
     {
         await node.ServiceManager.StartServiceAsync(id, HttpContext.RequestAborted);
         return Ok(new GenericResponse { IsSuccess = true });
     }
     
-    [HttpGet("{id:guid}/stop")]
+    [HttpPost("{id:guid}/stop")]
     public async Task<ActionResult<GenericResponse>> StopService(IClusterNode node, Guid id)
     {
         await node.ServiceManager.StopServiceAsync(id, HttpContext.RequestAborted);

@@ -27,9 +27,8 @@ public class TaskMan
     {
         lock (_tasks)
         {
-            // This returns the live value collection, not a snapshot, so enumerating it later is
-            // not covered by this lock.
-            return _tasks.Values;
+            // A snapshot, so enumerating it later does not race tasks started meanwhile.
+            return _tasks.Values.ToList();
         }
     }
 
