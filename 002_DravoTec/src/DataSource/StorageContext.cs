@@ -58,7 +58,7 @@ public class StorageContext : ReactiveObject, IDisposable
       try
       {
         if (isLoggedIn)
-          await updateStorageDevices();
+          await Avalonia.Threading.Dispatcher.UIThread.InvokeAsync(updateStorageDevices);
       }
       catch (OperationCanceledException)
       {
@@ -82,16 +82,15 @@ public class StorageContext : ReactiveObject, IDisposable
     // The same disk list feeds both the device list and the grouping form, so the two views agree
     // within one poll.
     await updatePhysicalDisks(disks);
-    await Avalonia.Threading.Dispatcher.UIThread.InvokeAsync(() => updateUninitializedDisks(disks));
+    await updateUninitializedDisks(disks);
     await updateVolumeGroupsAndDisks();
   }
   
   private Task updatePhysicalDisks(List<CyriNor.DataObjects.Storage.StorageDevice> disks)
   {
-    var devices = Avalonia.Threading.Dispatcher.UIThread.Invoke(() => Devices.ToList());
     foreach (var disk in disks)
     {
-      var existingEntry = devices.FirstOrDefault(d => d.Path.Equals(disk.Path));
+      var existingEntry = Devices.FirstOrDefault(d => d.Path.Equals(disk.Path));
       if (existingEntry != null)
       {
         // An existing entry is changed in place, so the bound item stays the same object and only
@@ -120,9 +119,9 @@ public class StorageContext : ReactiveObject, IDisposable
 
   private void removeNonExistentDevices(List<CyriNor.DataObjects.Storage.StorageDevice> disks)
   {
-    // A snapshot of the paths is taken on the UI thread, so removals do not change the sequence while
-    // it is being enumerated.
-    foreach (var deviceId in Avalonia.Threading.Dispatcher.UIThread.Invoke(() => Devices.Select(d => d.Path).ToList()))
+    // A snapshot of the paths is taken, so removals do not change the sequence while it is being
+    // enumerated.
+    foreach (var deviceId in Devices.Select(d => d.Path).ToList())
     {
       if (disks.Any(d => d.Path.Equals(deviceId)))
         continue;
@@ -188,7 +187,7 @@ public class StorageContext : ReactiveObject, IDisposable
   
   private Task<VolumeGroupModel> updateVolumeGroup(CyriNor.DataObjects.Storage.VolumeGroup volumeGroup)
   {
-    var model = Avalonia.Threading.Dispatcher.UIThread.Invoke(() => VolumeGroups.FirstOrDefault(vg => vg.Id.Equals(volumeGroup.Id)));
+    var model = VolumeGroups.FirstOrDefault(vg => vg.Id.Equals(volumeGroup.Id));
     if (model is not null)
       model.Update(volumeGroup);
     else
@@ -213,13 +212,13 @@ public class StorageContext : ReactiveObject, IDisposable
     {
       // Volumes holds volumes across all groups, while model.Volumes holds only this group's. Both
       // are checked by path.
-      if (!await Avalonia.Threading.Dispatcher.UIThread.InvokeAsync(() => Volumes.Any(v => v.Path.Equals(volume.Path))))
+      if (!Volumes.Any(v => v.Path.Equals(volume.Path)))
       {
         Avalonia.Threading.Dispatcher.UIThread.Post(() => Volumes.Add(volume));
         _logger.Info("Virtual disk added: {0}", volume.Path);
       }
       
-      var entry = await Avalonia.Threading.Dispatcher.UIThread.InvokeAsync(() => model.Volumes.FirstOrDefault(v => v.Path.Equals(volume.Path)));
+      var entry = model.Volumes.FirstOrDefault(v => v.Path.Equals(volume.Path));
       if (entry is null)
       {
         Avalonia.Threading.Dispatcher.UIThread.Post(() => model!.Volumes.Add(volume));
@@ -228,7 +227,7 @@ public class StorageContext : ReactiveObject, IDisposable
       else
         updateVolumeInformation(entry, volume);
     }
-    Avalonia.Threading.Dispatcher.UIThread.Post(() => model.Volumes.Where(v => !volumes.Any(n => n.Path.Equals(v.Path))).ToList().ForEach(v => model.Volumes.Remove(v)));
+    model.Volumes.Where(v => !volumes.Any(n => n.Path.Equals(v.Path))).ToList().ForEach(v => model.Volumes.Remove(v));
     
     // Paths are recorded even for volumes that already existed, so the removal pass keeps them.
     paths.AddRange(volumes.Select(v => v.Path));
@@ -283,12 +282,13 @@ public class StorageContext : ReactiveObject, IDisposable
   private void removeNonExistentVolumeGroups(List<CyriNor.DataObjects.Storage.VolumeGroup> volumeGroups)
   {
     var volumeGroupIds = volumeGroups.Select(vg => vg.Id).ToList();
-    // Removals are posted to the UI thread like the adds above, so they run after them.
-    Avalonia.Threading.Dispatcher.UIThread.Post(() => VolumeGroups.Where(vg => !volumeGroupIds.Contains(vg.Id)).ToList().ForEach(vg => VolumeGroups.Remove(vg)));
+    // Removals here run directly on the UI thread, which runs the whole poll, while the adds above
+    // are posted to it.
+    VolumeGroups.Where(vg => !volumeGroupIds.Contains(vg.Id)).ToList().ForEach(vg => VolumeGroups.Remove(vg));
   }
   
   private void removeNonExistentVolumes(List<string> paths)
   {
-    Avalonia.Threading.Dispatcher.UIThread.Post(() => Volumes.Where(v => !paths.Contains(v.Path)).ToList().ForEach(v => Volumes.Remove(v)));
+    Volumes.Where(v => !paths.Contains(v.Path)).ToList().ForEach(v => Volumes.Remove(v));
   }
 }
