@@ -4,7 +4,6 @@
  using LinuxHost.NetplanConfiguration;
  using NLog;
  using YamlDotNet.Serialization;
- using AddressFamily = System.Net.Sockets.AddressFamily;
  
  namespace LinuxHost.Extensions;
  
