@@ -20,7 +20,7 @@ public class GarbeTixServer : IDisposable
             root = root.Parent!;
         Stubs = Path.Combine(root.FullName, "stubs");
         var configuration = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd('/')).Parent!.Name;
-        var garbeTix = Path.Combine(root.FullName, "013_GarbeTix", "src", "bin", configuration, "net10.0");
+        var garbeTix = Path.Combine(root.FullName, "src", "GarbeTix", "bin", configuration, "net10.0");
 
         var managementPort = freePort();
         Url = $"http://127.0.0.1:{freePort()}";
