@@ -30,7 +30,7 @@ public class RestAPI : IDisposable
     {
         // A leading slash resolves against the host root and drops any path already in the base
         // URI.
-        var url = new Uri(_baseUri, "/account/shouldregister");
+        var url = new Uri(_baseUri, Endpoints.ShouldRegister);
         var response = await _client.GetAsync(url, cancellationToken);
 
         if (!response.IsSuccessStatusCode)
@@ -48,7 +48,7 @@ public class RestAPI : IDisposable
 
     public async Task<AccountInfo> GetAccountInfoAsync(string accessToken, Guid id, CancellationToken cancellationToken = default)
     {
-        var url = new Uri(_baseUri, $"/account/info/{id}");
+        var url = new Uri(_baseUri, string.Format(Endpoints.AccountInfo, id));
 
         using var request = new HttpRequestMessage(HttpMethod.Get, url);
         // Parse throws if the token makes the header value malformed, for example when it contains
@@ -68,7 +68,7 @@ public class RestAPI : IDisposable
     {
         // Property names are serialized as written, so the server sees Username, Password and
         // Lang.
-        return await accountCallAsync("/account/register", new { Username = username, Password = password, Lang = language });
+        return await accountCallAsync(Endpoints.RegisterAccount, new { Username = username, Password = password, Lang = language });
     }
 
     /// <summary>
@@ -102,6 +102,6 @@ public class RestAPI : IDisposable
     {
         // Login never creates an account outside development, but the flags ask the server to
         // create one in development.
-        return await accountCallAsync("/account/login", new { Username = username, Password = password, CreateAccount = false, CreateAccountInDev = true });
+        return await accountCallAsync(Endpoints.LoginToAccount, new { Username = username, Password = password, CreateAccount = false, CreateAccountInDev = true });
     }
 }

@@ -26,7 +26,7 @@ public class SignalAPI : IAsyncDisposable
 
     public SignalAPI(Uri baseUri, string accessToken="")
     {
-        _baseUri = new(baseUri, "/panelHub");
+        _baseUri = new(baseUri, Endpoints.PanelHub);
         _logger.Info($"{_baseUri}");
 
         _client = new HubConnectionBuilder()
