@@ -36,8 +36,7 @@ public static class SignalApiExtensions
         _logger.Info($"Found {devices.Count} devices: {JsonSerializer.Serialize(devices)}");
         // The first device whose IP address starts with a local prefix is taken as this
         // appliance's worker. It returns null when no device matches.
-        var workerId = devices.FirstOrDefault(dev => _localIpAddresses.Any(ip => dev.IpAddress.StartsWith(ip)));
-        return workerId;
+        return devices.FirstOrDefault(dev => _localIpAddresses.Any(ip => dev.IpAddress.StartsWith(ip)));
     }
 
     public static async Task<UIGetManyDevices_DeviceStructure?> GetAwaitingCloudWorkerDeviceAsync(
@@ -47,8 +46,7 @@ public static class SignalApiExtensions
         // returned here.
         var devices = await signalApi.GetDevicesWithoutLicencesFunctionAsync([]);
         _logger.Info($"Found {devices.Count} devices: {JsonSerializer.Serialize(devices)}");
-        var workerId = devices.FirstOrDefault(dev => _localIpAddresses.Any(ip => dev.IpAddress.StartsWith(ip)));
-        return workerId;
+        return devices.FirstOrDefault(dev => _localIpAddresses.Any(ip => dev.IpAddress.StartsWith(ip)));
     }
 
     public static async Task<bool> ActivateDeviceAsync(
