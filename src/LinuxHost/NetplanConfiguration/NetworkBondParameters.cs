@@ -53,14 +53,14 @@ public class NetworkBondParameters
     /// already be in the form the network tool accepts for "arp-interval".
     /// </summary>
     [YamlMember(Alias = "arp-interval", DefaultValuesHandling = DefaultValuesHandling.OmitNull | DefaultValuesHandling.OmitEmptyCollections)]
-    public string ARPIntervalSec { get; set; }
+    public string ARPInterval { get; set; }
 
     /// <summary>
     /// Addresses probed by ARP monitoring. A null or empty list is omitted entirely rather than
     /// written as an empty sequence.
     /// </summary>
     [YamlMember(Alias = "arp-ip-targets", DefaultValuesHandling = DefaultValuesHandling.OmitNull | DefaultValuesHandling.OmitEmptyCollections)]
-    public List<string> ARPTagetIPs { get; set; }
+    public List<string> ARPTargetIPs { get; set; }
 
     /// <summary>
     /// Specifies whether or not ARP probes and replies should be validated
