@@ -174,9 +174,7 @@ public class LinuxNode : IClusterNode
 
     public async Task RefreshNodeStatusAsync()
     {
-        var status = await evaluateNodeConfigurationStatus();
-        
-        _configurationStatus = status;
+        _configurationStatus = await evaluateNodeConfigurationStatus();
     }
 
     public Task RebootAsync()

@@ -143,7 +143,7 @@ namespace LinuxHost.NetplanConfiguration
         /// <param name="adapter">Dados do dispositivo</param>
         private static NetworkDevice convertAdapterConfiguration(string name, NetworkNodeBase adapter)
         {
-            var networkDevice = new NetworkDevice()
+            return new NetworkDevice()
             {
                 Description = name,
                 Name = name,
@@ -158,7 +158,7 @@ namespace LinuxHost.NetplanConfiguration
                         .Select(a => { return NetworkAddress.TryParse(a, out var na) ? na : null; })
                         .Where(a => a != null)
                         .ToList(),
-                    Domains = ((adapter.NameServers?.SearchDomains ?? new List<string>()))
+                    Domains = (adapter.NameServers?.SearchDomains ?? new List<string>())
                         .Select(domain => domain.Trim())
                         .Where(domain => !string.IsNullOrWhiteSpace(domain))
                         .ToList(),
@@ -187,8 +187,6 @@ namespace LinuxHost.NetplanConfiguration
                         .ToList()
                 }
             };
-
-            return networkDevice;
         }
 
         /// <summary>
