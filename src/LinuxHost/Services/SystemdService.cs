@@ -4,7 +4,7 @@ namespace LinuxHost.Services
 {
     /// <summary>
     /// Service section. The defaults give a simple service with no command set and a restart after
-    /// 10.
+    /// 10 seconds.
     /// </summary>
     public class SystemdService
     {
