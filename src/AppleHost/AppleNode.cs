@@ -124,8 +124,7 @@ public class AppleNode : IClusterNode
 
     public async Task RefreshNodeStatusAsync()
     {
-        var status = await evaluateNodeConfigurationStatus();
-        _configurationStatus = status;
+        _configurationStatus = await evaluateNodeConfigurationStatus();
     }
 
     public Task RebootAsync()
@@ -240,8 +239,7 @@ public class AppleNode : IClusterNode
     /// </summary>
     private async Task monitor()
     {
-        var status = await evaluateNodeConfigurationStatus();
-        _configurationStatus = status;
+        _configurationStatus = await evaluateNodeConfigurationStatus();
 
         using var ping = new Ping();
         while (!_cancellationToken.IsCancellationRequested)
