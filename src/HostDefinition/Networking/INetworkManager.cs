@@ -26,7 +26,7 @@ public interface INetworkManager : IDisposable
     Task RollbackAsync(CancellationToken cancellationToken = default);
 
     /// <summary>
-    /// Its relation to CommitAsync is not stated in this interface.
+    /// Like CommitAsync, but the configuration is kept across a reboot.
     /// </summary>
     Task SaveAsync(CancellationToken cancellationToken = default);
 }

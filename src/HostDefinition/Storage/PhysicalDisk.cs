@@ -1,7 +1,7 @@
 namespace HostDefinition.Storage;
 
 /// <summary>
-/// Describes one physical drive; Capacity is a raw count whose unit the shown code does not fix.
+/// Describes one physical drive; Capacity is its size in bytes.
 /// </summary>
 public class PhysicalDisk
 {
