@@ -80,11 +80,11 @@ public class TaskContext : ReactiveObject
                 // and the loop condition then exits.
                 _cancellationToken.WaitHandle.WaitOne(tasks.Length == 0 ? WaitIntervalNoTasks : WaitIntervalWithTasks);
             }
-            catch (OperationCanceledException exception)
+            catch (OperationCanceledException)
             {
                 break;
             }
-            catch (Exception exception)
+            catch (Exception)
             {
                 // After any other failure the loop waits the longer interval and retries;
                 // cancellation during this delay throws out of the method.
