@@ -20,11 +20,11 @@ public partial class Networks : UserControl
     /// </summary>
     private void GoToSettings_OnClick(object? sender, RoutedEventArgs e)
     {
-        if(sender is not Button)
+        if(sender is not Button button)
             return;
         
         // The handler does nothing if the button has no NetworkContext as its DataContext.
-        if(((Button)sender).DataContext is not NetworkContext ctx)
+        if(button.DataContext is not NetworkContext ctx)
             return; // Zabezpieczenie przed null
         
         ctx.Parent.General.IsNetworkSettingsVisible = true;
