@@ -14,7 +14,7 @@ public class VolumeFormModel : ReactiveObject
     /// <summary>
     /// Maps a RAID level number to its display text; the form starts with no options.
     /// </summary>
-    private Dictionary<int, string> _maxRaidLevel = new();
+    private Dictionary<int, string> _raidOptions = new();
     private bool _isVisible = false;
     /// <summary>
     /// Initial capacity value for a new volume form.
@@ -48,8 +48,8 @@ public class VolumeFormModel : ReactiveObject
 
     public Dictionary<int, string> RaidOptions
     {
-        get => _maxRaidLevel;
-        set => this.RaiseAndSetIfChanged(ref _maxRaidLevel, value);
+        get => _raidOptions;
+        set => this.RaiseAndSetIfChanged(ref _raidOptions, value);
     }
 
     public float Capacity

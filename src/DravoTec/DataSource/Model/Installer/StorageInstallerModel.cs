@@ -11,7 +11,7 @@ public class StorageInstallerModel : ReactiveObject
 {
 	private readonly EldalinUnifiedProtectionClient _api;
 	private readonly CancellationToken _cancellationToken;
-	private Dictionary<int, string> _maxRaidLevel = new();
+	private Dictionary<int, string> _raidOptions = new();
 	private int _raidLevel;
 	private Task? _monitor;
 
@@ -52,8 +52,8 @@ public class StorageInstallerModel : ReactiveObject
 	}
 	public Dictionary<int, string> RaidOptions
 	{
-		get => _maxRaidLevel;
-		set => this.RaiseAndSetIfChanged(ref _maxRaidLevel, value);
+		get => _raidOptions;
+		set => this.RaiseAndSetIfChanged(ref _raidOptions, value);
 	}
 	public int NumberOfDisks => Devices.Count(d => d.IsSelected);
 	public int RaidLevel
