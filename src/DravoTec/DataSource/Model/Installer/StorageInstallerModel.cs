@@ -15,13 +15,13 @@ public class StorageInstallerModel : ReactiveObject
 	private int _raidLevel;
 	private Task? _monitor;
 
-	public StorageInstallerModel(EldalinUnifiedProtectionClient api, SetupContext app,
+	public StorageInstallerModel(EldalinUnifiedProtectionClient api, SetupContext parent,
 		CancellationToken cancellationToken)
 	{
 		ArgumentNullException.ThrowIfNull(api);
-		ArgumentNullException.ThrowIfNull(app);
+		ArgumentNullException.ThrowIfNull(parent);
 
-		Parent = app;
+		Parent = parent;
 		_api = api;
 		_cancellationToken = cancellationToken;
 		_monitor = Task.Run(monitor, cancellationToken);
