@@ -150,7 +150,7 @@ public class NetworkContext : ReactiveUI.ReactiveObject, IDisposable
 				}
 				else
 				{
-					await getNodeIpAddresses();
+					await refreshNodeIpAddresses();
 				}
 			}
 			catch (OperationCanceledException)
@@ -187,7 +187,7 @@ public class NetworkContext : ReactiveUI.ReactiveObject, IDisposable
 		await Dispatcher.UIThread.InvokeAsync(refreshNetworkDevices);
 	}
 
-	private async Task getNodeIpAddresses()
+	private async Task refreshNodeIpAddresses()
 	{
 		var ips = await _apiClient.GetIpAddressesAsync();
 
