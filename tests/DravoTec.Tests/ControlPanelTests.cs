@@ -91,9 +91,9 @@ public class ControlPanelTests : IClassFixture<RegisteredGarbeTixServer>, IDispo
         Assert.Contains(device.Configuration.Routes, r => r.Destination.Address.ToString() == "10.77.0.0" && r.Gateway.ToString() == "192.168.77.1");
         Assert.False(editor.IsEffectivelyVisible);
 
-        await until(() => app.Network.HasUncommitedChanges);
+        await until(() => app.Network.HasUncommittedChanges);
         click(button(window, "Zatwierdź"));
-        await until(() => !app.Network.HasUncommitedChanges);
+        await until(() => !app.Network.HasUncommittedChanges);
         Assert.Contains("192.168.77.10", File.ReadAllText($"/run/netplan/{adapter.Name}.yaml"));
         click(button(window, "Cofnij"));
         await until(() => !app.Network.HasUnsavedChanges);

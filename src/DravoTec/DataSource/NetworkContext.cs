@@ -34,7 +34,7 @@ public class NetworkContext : ReactiveUI.ReactiveObject, IDisposable
 
 	private ENetworkAccessStatus _networkAccessStatus;
 
-	private bool _hasUncommitedChanges;
+	private bool _hasUncommittedChanges;
 
 	private bool _hasUnsavedChanges;
 
@@ -97,15 +97,15 @@ public class NetworkContext : ReactiveUI.ReactiveObject, IDisposable
 		}
 	}
 
-	public bool HasUncommitedChanges
+	public bool HasUncommittedChanges
 	{
 		get
 		{
-			return _hasUncommitedChanges;
+			return _hasUncommittedChanges;
 		}
 		set
 		{
-			this.RaiseAndSetIfChanged(ref _hasUncommitedChanges, value);
+			this.RaiseAndSetIfChanged(ref _hasUncommittedChanges, value);
 		}
 	}
 
@@ -344,7 +344,7 @@ public class NetworkContext : ReactiveUI.ReactiveObject, IDisposable
 			
 			// Both flags are set as soon as the server accepts the update, even when the reply
 			// carries no configuration.
-			HasUncommitedChanges = true;
+			HasUncommittedChanges = true;
 			HasUnsavedChanges = true;
 
 			// With no configuration in the reply, the local lists keep their current entries.
@@ -427,7 +427,7 @@ public class NetworkContext : ReactiveUI.ReactiveObject, IDisposable
 
 			// Committing clears only the uncommitted flag. Saving and reverting below clear both
 			// flags.
-			HasUncommitedChanges = false;
+			HasUncommittedChanges = false;
 		}
 		catch (Exception e)
 		{
@@ -442,7 +442,7 @@ public class NetworkContext : ReactiveUI.ReactiveObject, IDisposable
 			await _apiClient.SaveNetworkChangesAsync();
 
 			HasUnsavedChanges = false;
-			HasUncommitedChanges = false;
+			HasUncommittedChanges = false;
 		}
 		catch (Exception e)
 		{
@@ -457,7 +457,7 @@ public class NetworkContext : ReactiveUI.ReactiveObject, IDisposable
 			await _apiClient.RollbackNetworkChangesAsync();
 
 			HasUnsavedChanges = false;
-			HasUncommitedChanges = false;
+			HasUncommittedChanges = false;
 		}
 		catch (Exception e)
 		{
