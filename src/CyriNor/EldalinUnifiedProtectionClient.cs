@@ -12,6 +12,7 @@ namespace CyriNor
     using CyriNor.DataObjects.System;
     using CyriNor.DataObjects.Tape;
     using CyriNor.DataObjects.Task;
+    using CyriNor.Helpers;
 
     /// <summary>
     /// Provides programmatic access to Eldalin UP node services.
@@ -68,7 +69,7 @@ namespace CyriNor
                 {
                     UserAgent =
                     {
-                        ProductInfoHeaderValue.Parse($"xup-sdk/0.1.0"),
+                        ProductInfoHeaderValue.Parse($"xup-sdk/{Constants.CyriNorVersion}"),
                     },
                 },
             };
