@@ -16,7 +16,7 @@ public static class Extensions
     /// </summary>
     public static ENodeStatus ToNodeStatus(this ENodeConfigurationStatus status)
     {
-        return status == ENodeConfigurationStatus.Unknown ? ENodeStatus.Empty : (ENodeStatus)(int)status;
+        return status == ENodeConfigurationStatus.Unknown ? ENodeStatus.Empty : (ENodeStatus)status;
     }
 
     public static ENetworkAccessStatus ToNetworkAccessStatus(this EClusterNodeStatus status)
