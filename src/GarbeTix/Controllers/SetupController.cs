@@ -27,10 +27,10 @@ public class SetupController : ControllerBase
     }
     
     [HttpGet("status")]
-    public async Task<ActionResult<GenericResponse<ENodeStatus>>> GetNodeStatus(IClusterNode node)
+    public Task<ActionResult<GenericResponse<ENodeStatus>>> GetNodeStatus(IClusterNode node)
     {
-        return await Task.FromResult(
-            (ActionResult<GenericResponse<ENodeStatus>>)Ok(new GenericResponse<ENodeStatus>(node.ConfigurationStatus.ToNodeStatus())));
+        return Task.FromResult<ActionResult<GenericResponse<ENodeStatus>>>(
+            Ok(new GenericResponse<ENodeStatus>(node.ConfigurationStatus.ToNodeStatus())));
     }
     
     [HttpGet("mode")]
@@ -42,8 +42,7 @@ public class SetupController : ControllerBase
             mode = EWorkingMode.DMZ;
         }
         
-        return await Task.FromResult(
-            (ActionResult<GenericResponse<EWorkingMode>>)Ok(new GenericResponse<EWorkingMode>(mode)));
+        return Ok(new GenericResponse<EWorkingMode>(mode));
     }
     
     [HttpPost("mode")]
@@ -55,11 +54,11 @@ public class SetupController : ControllerBase
         await node.SetConfigurationAsync(HostDefinition.Cluster.ConfigurationKey.PingTestAddress, request.TestAddress);
         await node.RefreshNodeStatusAsync();
         
-        return await Task.FromResult(new GenericResponse<EWorkingMode>
+        return new GenericResponse<EWorkingMode>
         {
             IsSuccess = true,
             Result = request.Mode
-        });
+        };
     }
     
     [HttpPost("storage")]
@@ -89,8 +88,7 @@ public class SetupController : ControllerBase
         var man = TaskMan.Create(node);
         await man.StartTaskAsync(initializationTask);
         
-        return await Task.FromResult(
-            (ActionResult<GenericResponse<Guid>>)Ok(new GenericResponse<Guid>(initializationTask.Id)));
+        return Ok(new GenericResponse<Guid>(initializationTask.Id));
     }
     
     [HttpPost("services")]
@@ -105,8 +103,7 @@ public class SetupController : ControllerBase
         var man = TaskMan.Create(node);
         await man.StartTaskAsync(initializationTask);
         
-        return await Task.FromResult(
-            (ActionResult<GenericResponse<Guid>>)Ok(new GenericResponse<Guid>(initializationTask.Id)));
+        return Ok(new GenericResponse<Guid>(initializationTask.Id));
     }
     
     [HttpPost("finalize")]
@@ -125,7 +122,6 @@ public class SetupController : ControllerBase
         var man = TaskMan.Create(node);
         await man.StartTaskAsync(initializationTask);
 
-        return await Task.FromResult(
-            (ActionResult<GenericResponse<Guid>>)Ok(new GenericResponse<Guid>(initializationTask.Id)));
+        return Ok(new GenericResponse<Guid>(initializationTask.Id));
     }
 }
