@@ -2,7 +2,6 @@ using HostDefinition.Cluster;
 using HostDefinition.Services;
 using Microsoft.AspNetCore.Mvc;
 using CyriNor.DataObjects.Shared;
-using EServiceProviderType = HostDefinition.Services.EServiceProviderType;
 
 namespace GarbeTix.Controllers;
 

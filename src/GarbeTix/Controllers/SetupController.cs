@@ -8,8 +8,6 @@ using GarbeTix.TaskManager.Tasks;
 using CyriNor.DataObjects.Setup;
 using CyriNor.DataObjects.Shared;
 using CyriNor.DataObjects.System;
-using ENodeStatus = CyriNor.DataObjects.Setup.ENodeStatus;
-using ERaidLevel = HostDefinition.Storage.ERaidLevel;
 
 namespace GarbeTix.Controllers;
 

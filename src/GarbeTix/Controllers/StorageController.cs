@@ -3,7 +3,6 @@ using HostDefinition.Storage;
 using Microsoft.AspNetCore.Mvc;
 using CyriNor.DataObjects.Shared;
 using CyriNor.DataObjects.Storage;
-using StorageDevice = CyriNor.DataObjects.Storage.StorageDevice;
 
 namespace GarbeTix.Controllers;
 
