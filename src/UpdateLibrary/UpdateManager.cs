@@ -68,7 +68,7 @@ public static class UpdateManager
 
             await input.ReadExactlyAsync(buffer, 0, 8, cancellationToken);
 
-            long size = Convert.ToInt64(BitConverter.ToInt64(buffer, 0));
+            long size = BitConverter.ToInt64(buffer, 0);
 
             UpdateElement info = new UpdateElement
             {
