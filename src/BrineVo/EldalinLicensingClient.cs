@@ -24,7 +24,7 @@ public class EldalinLicensingClient : IDisposable
         _handler = new HttpClientHandler
         {
             ServerCertificateCustomValidationCallback =
-                (httpRequestMessage, cert, cetChain, policyErrors) => { return policyErrors == SslPolicyErrors.None; }
+                (httpRequestMessage, cert, certChain, policyErrors) => { return policyErrors == SslPolicyErrors.None; }
         };
 
         // A request that takes longer than ten seconds throws TaskCanceledException instead of
