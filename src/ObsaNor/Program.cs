@@ -63,9 +63,9 @@ namespace ObsaNor
 				// With 30 retention days, run at noon on day 31, the limit is noon on day 1.
 				var lifecycleLimit = DateTime.UtcNow.AddDays(-lifecycleRetentionDays);
 				// With no default retention rule, retention is 0 days.
-				var buckerLockRetentionDays = objectLockConfigResponse?.ObjectLockConfiguration?.Rule?.DefaultRetention?.Days ?? 0;
-				Console.WriteLine("Compliance retention days: " + buckerLockRetentionDays);
-				var complianceLimit = DateTime.UtcNow.AddDays(-buckerLockRetentionDays);
+				var bucketLockRetentionDays = objectLockConfigResponse?.ObjectLockConfiguration?.Rule?.DefaultRetention?.Days ?? 0;
+				Console.WriteLine("Compliance retention days: " + bucketLockRetentionDays);
+				var complianceLimit = DateTime.UtcNow.AddDays(-bucketLockRetentionDays);
 
 				var outdatedObjects = new List<S3ObjectVersion>();
 				string? startFrom = null;
